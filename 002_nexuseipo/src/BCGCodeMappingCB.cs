@@ -115,11 +115,11 @@ namespace nexus_eipo
 
             switch (MDBOps.oDBType)
             {
-                case MultiDBAptr.MDBType.MSSQLS:
+                case MultiDBAptr.MDBType.MSSQL:
                     sDBQry = "insert into BGCCodeMapping values " +
                         "('" + PERSaScripCode.Replace("'", "''") + "','" + PERSsAppRefNo.Replace("'", "''") + "') ";
                     break;
-                case MultiDBAptr.MDBType.MYSQL:
+                case MultiDBAptr.MDBType.MySQL:
                     sDBQry = "insert into BGCCodeMapping values " +
                         "('" + PERSaScripCode.Replace("\\", "\\\\").Replace("'", "''") + "','" +
                         PERSsAppRefNo.Replace("\\", "\\\\").Replace("'", "''") + "') ";

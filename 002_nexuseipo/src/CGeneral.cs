@@ -41,6 +41,9 @@ namespace nexus_eipo
         static internal string sMmlSslClntKeyFile = "";
 
         static internal string sRequiredDBVersion = "";
+        static internal string sInstanceId = "";
+        static internal string sFilesPath = "";
+        static internal List<string> sltAllowAcctStats = new List<string>();
         static internal string sPrintDataPath = "";
 
         static internal string sIPOPrnFileExtn = "prn";

@@ -17,7 +17,7 @@ namespace nexus_eipo
         {
             // Appending "" turns a null into an empty string before Replace is called.
             string sRet = sValue + "";
-            if (MDBOps.oDBType == MultiDBAptr.MDBType.MYSQL)
+            if (MDBOps.oDBType == MultiDBAptr.MDBType.MySQL)
                 sRet = sRet.Replace("\\", "\\\\");
             return sRet.Replace("'", "''");
         }
@@ -47,7 +47,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select isnull(max(NestOrderNumber),0) MaxIPONON from IPOOrderMrv (nolock) where NestOrderNumber like '" + sOADYYMMDD + "%' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select ifnull(max(NestOrderNumber),0) MaxIPONON from IPOOrderMrv where NestOrderNumber like '" + sOADYYMMDD + "%' ";
                         break;
                 }
@@ -66,7 +66,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select isnull(max(NestOrderNumber),0) MaxOFSNON from IPOOFSOrderMrv (nolock) where NestOrderNumber like '" + sOADYYMMDD + "%' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select ifnull(max(NestOrderNumber),0) MaxOFSNON from IPOOFSOrderMrv where NestOrderNumber like '" + sOADYYMMDD + "%' ";
                         break;
                 }
@@ -127,7 +127,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select BGCCode from BGCCodeMapping (nolock) where Broker='" + EscSql(sBroker) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select BGCCode from BGCCodeMapping where Broker='" + EscSql(sBroker) + "' ";
                         break;
                 }
@@ -172,7 +172,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select IssueId from IPOIssues (nolock) where ExchSeg='" + EscSql(sExchSeg) + "' and IssueId='" + EscSql(sIssueId) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select IssueId from IPOIssues where ExchSeg='" + EscSql(sExchSeg) + "' and IssueId='" + EscSql(sIssueId) + "' ";
                         break;
                 }
@@ -216,7 +216,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select 1 from BrokerAppNoRanges (nolock) where Broker='" + EscSql(sBroker) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select 1 from BrokerAppNoRanges where Broker='" + EscSql(sBroker) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -265,7 +265,7 @@ namespace nexus_eipo
                         // do not.
                         sSql = "select ltrim(rtrim([Broker])) + ': ' + ltrim(rtrim(str(AppNoStart))) + '-' + ltrim(rtrim(str(AppNoEnd))) Overlap from BrokerAppNoRanges (nolock) where Broker<>'" + EscSql(sBroker) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' and " + lAppNoStart.ToString() + "<=AppNoEnd and " + lAppNoEnd.ToString() + ">=AppNoStart ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select concat(ltrim(rtrim(`Broker`)),': ',ltrim(rtrim(cast(AppNoStart as char))),'-',ltrim(rtrim(cast(AppNoEnd as char)))) Overlap from BrokerAppNoRanges where Broker<>'" + EscSql(sBroker) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' and " + lAppNoStart.ToString() + "<=AppNoEnd and " + lAppNoEnd.ToString() + ">=AppNoStart ";
                         break;
                 }
@@ -309,7 +309,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select D.mnmBroker,D.mnmUsersExecutingBroker,D.mnmBranchId,D.mnmUserPrivileges,B.BGCCode from DealerAddMrv D (nolock) left join BGCCodeMapping B (nolock) on D.mnmBroker=B.Broker where D.mnmUser='" + EscSql(sUserId) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select D.mnmBroker,D.mnmUsersExecutingBroker,D.mnmBranchId,D.mnmUserPrivileges,B.BGCCode from DealerAddMrv D left join BGCCodeMapping B on D.mnmBroker=B.Broker where D.mnmUser='" + EscSql(sUserId) + "' ";
                         break;
                 }
@@ -358,7 +358,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select mnmLocationId,mnmRouteToRMS,mnmExchUser from DealerExchMrv (nolock) where mnmUser='" + EscSql(sUserId) + "' and mnmExchSeg='" + EscSql(sExchSeg) + "' and mnmEnabledFlag='Y' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select mnmLocationId,mnmRouteToRMS,mnmExchUser from DealerExchMrv where mnmUser='" + EscSql(sUserId) + "' and mnmExchSeg='" + EscSql(sExchSeg) + "' and mnmEnabledFlag='Y' ";
                         break;
                 }
@@ -406,7 +406,7 @@ namespace nexus_eipo
                         // value that contains sExchSeg counts as enabled.
                         sSql = "select mnmAccountType,mnmAddress,mnmAddressCity,mnmCode,mnmNSEIPOPCode,mnmExchAccountId,mnmAccountName,case when charindex('" + EscSql(sExchSeg) + "',mnmExchEnabled)>0 then 'Y' else 'N' end ExchEnabled,mnmAccountStatus from ClientAddMrv (nolock) where mnmAccountId='" + EscSql(sClientId) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select mnmAccountType,mnmAddress,mnmAddressCity,mnmCode,mnmNSEIPOPCode,mnmExchAccountId,mnmAccountName,case when instr(mnmExchEnabled,'" + EscSql(sExchSeg) + "')>0 then 'Y' else 'N' end ExchEnabled,mnmAccountStatus from ClientAddMrv where mnmAccountId='" + EscSql(sClientId) + "' ";
                         break;
                 }
@@ -473,7 +473,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select mnmDepository,mnmDPName,mnmAccountId1,mnmAccountId2,mnmAccountId3,mnmAccountName1,mnmAccountName2,mnmAccountName3,mnmPANNo1,mnmPANNo2,mnmPANNo3 from DPMasterMrv (nolock) where mnmDPAccountNumber='" + EscSql(sDPId) + "' and mnmBroker='" + EscSql(sBroker) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select mnmDepository,mnmDPName,mnmAccountId1,mnmAccountId2,mnmAccountId3,mnmAccountName1,mnmAccountName2,mnmAccountName3,mnmPANNo1,mnmPANNo2,mnmPANNo3 from DPMasterMrv where mnmDPAccountNumber='" + EscSql(sDPId) + "' and mnmBroker='" + EscSql(sBroker) + "' ";
                         break;
                 }
@@ -517,7 +517,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select Symbol,SymbolName,[Group],ChequeOrDD,ChequeBranch,ChequePayableTo,Token,RetailLimit,NonInstLimit from IPOIssues (nolock) where ExchSeg='" + EscSql(sExchSeg) + "' and IssueId='" + EscSql(sIssueId) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select Symbol,SymbolName,`Group`,ChequeOrDD,ChequeBranch,ChequePayableTo,Token,RetailLimit,NonInstLimit from IPOIssues where ExchSeg='" + EscSql(sExchSeg) + "' and IssueId='" + EscSql(sIssueId) + "' ";
                         break;
                 }
@@ -560,7 +560,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select IssueType from IPOIssues (nolock) where ExchSeg='" + EscSql(sExchSeg) + "' and IssueId='" + EscSql(sIssueId) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select IssueType from IPOIssues where ExchSeg='" + EscSql(sExchSeg) + "' and IssueId='" + EscSql(sIssueId) + "' ";
                         break;
                 }
@@ -603,7 +603,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select 1 from IPOOrderMrv (nolock) where BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select 1 from IPOOrderMrv where BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -648,7 +648,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select AppNoStart,AppNoEnd from BrokerAppNoRanges (nolock) where Broker='" + EscSql(sBroker) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select AppNoStart,AppNoEnd from BrokerAppNoRanges where Broker='" + EscSql(sBroker) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -670,7 +670,7 @@ namespace nexus_eipo
                         // AppNo values do not advance the counter.
                         sSql = "select case when max(AppNo) is null then 0 else max(AppNo) end MaxAppNo from IPOOrderMrv (nolock) where Broker='" + EscSql(sBroker) + "' and ExchSeg='" + EscSql(sExchSeg) + "' and IssueId='" + EscSql(sIssueId) + "' and ClientId<>PANNo1 ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select case when max(AppNo) is null then 0 else max(AppNo) end MaxAppNo from IPOOrderMrv where Broker='" + EscSql(sBroker) + "' and ExchSeg='" + EscSql(sExchSeg) + "' and IssueId='" + EscSql(sIssueId) + "' and ClientId<>PANNo1 ";
                         break;
                 }
@@ -728,7 +728,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select case when max(AppNo) is null then 0 else max(AppNo) end MaxBidAppNo from IPOOrderMrv (nolock) where BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and Broker='" + EscSql(sBroker) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select case when max(AppNo) is null then 0 else max(AppNo) end MaxBidAppNo from IPOOrderMrv where BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and Broker='" + EscSql(sBroker) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -769,7 +769,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select AlphaAppNo from IPOOrderMrv (nolock) where BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and Broker='" + EscSql(sBroker) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select AlphaAppNo from IPOOrderMrv where BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and Broker='" + EscSql(sBroker) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -811,7 +811,7 @@ namespace nexus_eipo
                         // rejected states. No row, or a row in any other state, gives false.
                         sSql = "select case when Status in (" + sIPOReplaceableStats + ") then 'Y' else 'N' end Replaceable from IPOOrderMrv (nolock) where AppNo=" + lAppNo.ToString() + " and BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select case when Status in (" + sIPOReplaceableStats + ") then 'Y' else 'N' end Replaceable from IPOOrderMrv where AppNo=" + lAppNo.ToString() + " and BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -855,7 +855,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select case when max(NestOrderNumber) is null then 0 else max(NestOrderNumber) end MaxBidNestOrdNo from IPOOrderMrv (nolock) where BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select case when max(NestOrderNumber) is null then 0 else max(NestOrderNumber) end MaxBidNestOrdNo from IPOOrderMrv where BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -896,7 +896,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select SeqNo from IPOOrderMrv (nolock) where AppNo=" + lAppNo.ToString() + " and BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select SeqNo from IPOOrderMrv where AppNo=" + lAppNo.ToString() + " and BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -934,7 +934,7 @@ namespace nexus_eipo
                 case MultiDBAptr.MDBType.MSSQL:
                     sSql = "delete from IPOOrderMrv where AppNo=" + lAppNo.ToString() + " and BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                     break;
-                case MultiDBAptr.MDBType.MYSQL:
+                case MultiDBAptr.MDBType.MySQL:
                     sSql = "delete from IPOOrderMrv where AppNo=" + lAppNo.ToString() + " and BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                     break;
             }
@@ -956,7 +956,7 @@ namespace nexus_eipo
                 case MultiDBAptr.MDBType.MSSQL:
                     sSql = "insert into IPOOrderHist select * from IPOOrderMrv (nolock) where AppNo=" + lAppNo.ToString() + " and BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                     break;
-                case MultiDBAptr.MDBType.MYSQL:
+                case MultiDBAptr.MDBType.MySQL:
                     sSql = "insert into IPOOrderHist select * from IPOOrderMrv where AppNo=" + lAppNo.ToString() + " and BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                     break;
             }
@@ -978,7 +978,7 @@ namespace nexus_eipo
                 case MultiDBAptr.MDBType.MSSQL:
                     sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,Status='" + EscSql(sNewStatus) + "' where AppNo=" + lAppNo.ToString() + " and BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                     break;
-                case MultiDBAptr.MDBType.MYSQL:
+                case MultiDBAptr.MDBType.MySQL:
                     sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,Status='" + EscSql(sNewStatus) + "' where AppNo=" + lAppNo.ToString() + " and BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                     break;
             }
@@ -1001,7 +1001,7 @@ namespace nexus_eipo
                 case MultiDBAptr.MDBType.MSSQL:
                     sSql = "insert into IPOOrderHist select * from IPOOrderMrv (nolock) where AppNo=" + lAppNo.ToString() + " and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                     break;
-                case MultiDBAptr.MDBType.MYSQL:
+                case MultiDBAptr.MDBType.MySQL:
                     sSql = "insert into IPOOrderHist select * from IPOOrderMrv where AppNo=" + lAppNo.ToString() + " and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                     break;
             }
@@ -1024,7 +1024,7 @@ namespace nexus_eipo
                 case MultiDBAptr.MDBType.MSSQL:
                     sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ASBAStatus='" + EscSql(sASBAStatus) + "', ASBARejReason='" + EscSql(sASBARejReason) + "', ASBAAmt=" + dASBAAmt.ToString() + " where AppNo=" + lAppNo.ToString() + " and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                     break;
-                case MultiDBAptr.MDBType.MYSQL:
+                case MultiDBAptr.MDBType.MySQL:
                     sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ASBAStatus='" + EscSql(sASBAStatus) + "', ASBARejReason='" + EscSql(sASBARejReason) + "', ASBAAmt=" + dASBAAmt.ToString() + " where AppNo=" + lAppNo.ToString() + " and IssueId='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                     break;
             }
@@ -1219,7 +1219,7 @@ namespace nexus_eipo
                         // reserve fixed slots.
                         sSql = "select UserId,Broker,ClientID,ClientName,Category,LocationId,RouteToRMS,ExchUser,DPType,DPID,DPName,BeneficiaryId,BankAccountNo,BankName,BankBranch,BankAddress,IssueID,Symbol,SymbolName,Series,TransactionType,QuanToFill,PriceToFill,Amount,OrderType,CutOff,MarginRate,MinQty,MultQty,LowBand,HighBand,RefundType,ExchOrderNo,ExchOrderUpdateTime,ReportDate,ReportTime,CustomerFirm,case when CutOff='Y' then 'MKT' else 'L' end CutOff,ExchSeg,AppNo," + sAppDate + ",BidNo,SeqNo,Status,case when RMSAmount is null then 0 else RMSAmount end RMSAmount,PANNo1,RTGSCode,ClientId2,ClientId3,ClientName2,ClientName3,PANNo2,PANNo3,SubBroker,Age1,Age2,Age3,ChequeOrDD,ChequeNo,ChequeBranch,ChequePayableTo,NestOrderNumber,PrevAdptrStat,IPORMSPrice,IPORMSAmt,IPOAccountId,AlphaAppNo,'','','','','',BSEScripCode,OrderGenerationType,OrderDuration from IPOOrderMrv (nolock) where AlphaAppNo='" + EscSql(sAlphaAppNo) + "' and BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sAppDate = "date_format(AppDate,'%d/%m/%Y') AppDate";
                         sSql = "select UserId,Broker,ClientID,ClientName,Category,LocationId,RouteToRMS,ExchUser,DPType,DPID,DPName,BeneficiaryId,BankAccountNo,BankName,BankBranch,BankAddress,IssueID,Symbol,SymbolName,Series,TransactionType,QuanToFill,PriceToFill,Amount,OrderType,CutOff,MarginRate,MinQty,MultQty,LowBand,HighBand,RefundType,ExchOrderNo,ExchOrderUpdateTime,ReportDate,ReportTime,CustomerFirm,case when CutOff='Y' then 'MKT' else 'L' end CutOff,ExchSeg,AppNo," + sAppDate + ",BidNo,SeqNo,Status,case when RMSAmount is null then 0 else RMSAmount end RMSAmount,PANNo1,RTGSCode,ClientId2,ClientId3,ClientName2,ClientName3,PANNo2,PANNo3,SubBroker,Age1,Age2,Age3,ChequeOrDD,ChequeNo,ChequeBranch,ChequePayableTo,NestOrderNumber,PrevAdptrStat,IPORMSPrice,IPORMSAmt,IPOAccountId,AlphaAppNo,'','','','','',BSEScripCode,OrderGenerationType,OrderDuration from IPOOrderMrv where AlphaAppNo='" + EscSql(sAlphaAppNo) + "' and BidNo=" + iBidNo.ToString() + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
@@ -1277,7 +1277,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select UserId,Broker,ClientID,ClientName,Category,LocationId,RouteToRMS,ExchUser,DPType,DPID,DPName,BeneficiaryId,BankAccountNo,BankName,BankBranch,BankAddress,IssueID,Symbol,SymbolName,Series,TransactionType,QuanToFill,PriceToFill,Amount,OrderType,CutOff,MarginRate,MinQty,MultQty,LowBand,HighBand,RefundType,ExchOrderNo,ExchOrderUpdateTime,'','',CustomerFirm,case when CutOff='Y' then 'MKT' else 'L' end CutOff,ExchSeg,AppNo,AppDate,BidNo,SeqNo,Status,case when RMSAmount is null then 0 else RMSAmount end RMSAmount,PANNo1,RTGSCode,ClientId2,ClientId3,ClientName2,ClientName3,PANNo2,PANNo3,SubBroker,Age1,Age2,Age3,ChequeOrDD,ChequeNo,ChequeBranch,ChequePayableTo,NestOrderNumber,PrevAdptrStat,IPORMSPrice,IPORMSAmt,IPOAccountId,AlphaAppNo,'','','','','',BSEScripCode,OrderGenerationType,OrderDuration from IPOOrderMrv (nolock) where AlphaAppNo='" + EscSql(sAlphaAppNo) + "' and BidNo=" + iBidNo.ToString() + " and BeneficiaryId='" + EscSql(sBeneficiaryId) + "' and SymbolName='" + EscSql(sSymbolName) + "' and Series='" + EscSql(sSeries) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select UserId,Broker,ClientID,ClientName,Category,LocationId,RouteToRMS,ExchUser,DPType,DPID,DPName,BeneficiaryId,BankAccountNo,BankName,BankBranch,BankAddress,IssueID,Symbol,SymbolName,Series,TransactionType,QuanToFill,PriceToFill,Amount,OrderType,CutOff,MarginRate,MinQty,MultQty,LowBand,HighBand,RefundType,ExchOrderNo,ExchOrderUpdateTime,'','',CustomerFirm,case when CutOff='Y' then 'MKT' else 'L' end CutOff,ExchSeg,AppNo,AppDate,BidNo,SeqNo,Status,case when RMSAmount is null then 0 else RMSAmount end RMSAmount,PANNo1,RTGSCode,ClientId2,ClientId3,ClientName2,ClientName3,PANNo2,PANNo3,SubBroker,Age1,Age2,Age3,ChequeOrDD,ChequeNo,ChequeBranch,ChequePayableTo,NestOrderNumber,PrevAdptrStat,IPORMSPrice,IPORMSAmt,IPOAccountId,AlphaAppNo,'','','','','',BSEScripCode,OrderGenerationType,OrderDuration from IPOOrderMrv where AlphaAppNo='" + EscSql(sAlphaAppNo) + "' and BidNo=" + iBidNo.ToString() + " and BeneficiaryId='" + EscSql(sBeneficiaryId) + "' and SymbolName='" + EscSql(sSymbolName) + "' and Series='" + EscSql(sSeries) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -1335,7 +1335,7 @@ namespace nexus_eipo
                             // so the same rows are not picked up again on the next trigger.
                             sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,OrderGenerationType='',PrevAdptrStat='',Status='" + sAmoTriggeredStat + "' where Status in (" + sIPOAMOTriggerableStats + ") and OrderGenerationType='amo' ";
                             break;
-                        case MultiDBAptr.MDBType.MYSQL:
+                        case MultiDBAptr.MDBType.MySQL:
                             sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,OrderGenerationType='',PrevAdptrStat='',Status='" + sAmoTriggeredStat + "' where Status in (" + sIPOAMOTriggerableStats + ") and OrderGenerationType='amo' ";
                             break;
                     }
@@ -1359,7 +1359,7 @@ namespace nexus_eipo
                             // sAmoTriggeredStat from an earlier run is copied again.
                             sSql = "insert into IPOOrderHist select * from IPOOrderMrv (nolock) where Status='" + sAmoTriggeredStat + "' ";
                             break;
-                        case MultiDBAptr.MDBType.MYSQL:
+                        case MultiDBAptr.MDBType.MySQL:
                             sSql = "insert into IPOOrderHist select * from IPOOrderMrv where Status='" + sAmoTriggeredStat + "' ";
                             break;
                     }
@@ -1395,7 +1395,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select AlphaAppNo,BidNo,IPOAccountId,IssueId,ExchSeg from IPOOrderMrv (nolock) where Status='" + sAmoTriggeredStat + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select AlphaAppNo,BidNo,IPOAccountId,IssueId,ExchSeg from IPOOrderMrv where Status='" + sAmoTriggeredStat + "' ";
                         break;
                 }
@@ -1446,7 +1446,7 @@ namespace nexus_eipo
                             // mapped to 0.
                             sSql = "select case when max(SeqNo) is null then 0 else max(SeqNo) end LastOpenSeqNo from IPOOrderHist (nolock) where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' and Status in (" + sPrevOpenList + ") ";
                             break;
-                        case MultiDBAptr.MDBType.MYSQL:
+                        case MultiDBAptr.MDBType.MySQL:
                             sSql = "select case when max(SeqNo) is null then 0 else max(SeqNo) end LastOpenSeqNo from IPOOrderHist where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' and Status in (" + sPrevOpenList + ") ";
                             break;
                     }
@@ -1477,7 +1477,7 @@ namespace nexus_eipo
                             // application fields in IPOOrderMrv stay as they are now.
                             sSql1 = "select QuanToFill,PriceToFill,Amount,ReportType,Status,RMSAmount,Text,ExchOrderNo,ReportLevel,ReportDate,ReportTime,ReportSize,ExchangeTime,ExchOrderUpdateTime,ExchUsecs,LineInfo,ExchAccountId,ExchBrokerId,ExchBranchId,IPORMSPrice,IPORMSAmt,CutOff from IPOOrderHist (nolock) where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and SeqNo=" + lLastOpenSeqNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                             break;
-                        case MultiDBAptr.MDBType.MYSQL:
+                        case MultiDBAptr.MDBType.MySQL:
                             sSql1 = "select QuanToFill,PriceToFill,Amount,ReportType,Status,RMSAmount,Text,ExchOrderNo,ReportLevel,ReportDate,ReportTime,ReportSize,ExchangeTime,ExchOrderUpdateTime,ExchUsecs,LineInfo,ExchAccountId,ExchBrokerId,ExchBranchId,IPORMSPrice,IPORMSAmt,CutOff from IPOOrderHist where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and SeqNo=" + lLastOpenSeqNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                             break;
                     }
@@ -1505,7 +1505,7 @@ namespace nexus_eipo
                             // ReportSize are read but not written back.
                             sSql = "update IPOOrderMrv set DtTime=getdate(), SeqNo=SeqNo+1, QuanToFill=" + oRow["QuanToFill"].ToString() + ",PriceToFill=" + oRow["PriceToFill"].ToString() + ",Amount=" + oRow["Amount"].ToString() + ",ReportType='" + EscSql(oRow["ReportType"].ToString()) + "',Status='" + EscSql(oRow["Status"].ToString()) + "',ExchOrderNo='" + EscSql(oRow["ExchOrderNo"].ToString()) + "',ReportLevel='" + EscSql(oRow["ReportLevel"].ToString()) + "',ReportDate='" + EscSql(oRow["ReportDate"].ToString()) + "',ReportTime='" + EscSql(oRow["ReportTime"].ToString()) + "',ExchangeTime='" + EscSql(oRow["ExchangeTime"].ToString()) + "',ExchOrderUpdateTime='" + EscSql(oRow["ExchOrderUpdateTime"].ToString()) + "',ExchUsecs='" + EscSql(oRow["ExchUsecs"].ToString()) + "',LineInfo='" + EscSql(oRow["LineInfo"].ToString()) + "',ExchAccountId='" + EscSql(oRow["ExchAccountId"].ToString()) + "',ExchBrokerId='" + EscSql(oRow["ExchBrokerId"].ToString()) + "',ExchBranchId='" + EscSql(oRow["ExchBranchId"].ToString()) + "',IPORMSPrice=" + oRow["IPORMSPrice"].ToString() + ",IPORMSAmt=" + oRow["IPORMSAmt"].ToString() + ",CutOff='" + EscSql(oRow["CutOff"].ToString()) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                             break;
-                        case MultiDBAptr.MDBType.MYSQL:
+                        case MultiDBAptr.MDBType.MySQL:
                             sSql = "update IPOOrderMrv set DtTime=now(), SeqNo=SeqNo+1, QuanToFill=" + oRow["QuanToFill"].ToString() + ",PriceToFill=" + oRow["PriceToFill"].ToString() + ",Amount=" + oRow["Amount"].ToString() + ",ReportType='" + EscSql(oRow["ReportType"].ToString()) + "',Status='" + EscSql(oRow["Status"].ToString()) + "',ExchOrderNo='" + EscSql(oRow["ExchOrderNo"].ToString()) + "',ReportLevel='" + EscSql(oRow["ReportLevel"].ToString()) + "',ReportDate='" + EscSql(oRow["ReportDate"].ToString()) + "',ReportTime='" + EscSql(oRow["ReportTime"].ToString()) + "',ExchangeTime='" + EscSql(oRow["ExchangeTime"].ToString()) + "',ExchOrderUpdateTime='" + EscSql(oRow["ExchOrderUpdateTime"].ToString()) + "',ExchUsecs='" + EscSql(oRow["ExchUsecs"].ToString()) + "',LineInfo='" + EscSql(oRow["LineInfo"].ToString()) + "',ExchAccountId='" + EscSql(oRow["ExchAccountId"].ToString()) + "',ExchBrokerId='" + EscSql(oRow["ExchBrokerId"].ToString()) + "',ExchBranchId='" + EscSql(oRow["ExchBranchId"].ToString()) + "',IPORMSPrice=" + oRow["IPORMSPrice"].ToString() + ",IPORMSAmt=" + oRow["IPORMSAmt"].ToString() + ",CutOff='" + EscSql(oRow["CutOff"].ToString()) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                             break;
                     }
@@ -1562,7 +1562,7 @@ namespace nexus_eipo
                         case MultiDBAptr.MDBType.MSSQL:
                             sSql = "select 1 from IPOMidDayRecon (nolock) where ExchUserId='" + EscSql(sExchUserId) + "' ";
                             break;
-                        case MultiDBAptr.MDBType.MYSQL:
+                        case MultiDBAptr.MDBType.MySQL:
                             sSql = "select 1 from IPOMidDayRecon where ExchUserId='" + EscSql(sExchUserId) + "' ";
                             break;
                     }
@@ -1576,7 +1576,7 @@ namespace nexus_eipo
                             case MultiDBAptr.MDBType.MSSQL:
                                 sSql = "update IPOMidDayRecon set AppNo=" + lAppNo.ToString() + ",BidNo=" + iBidNo.ToString() + ",ExchUsecs='" + EscSql(sExchUsecs) + "',DtTime=getdate() where ExchUserId='" + EscSql(sExchUserId) + "' ";
                                 break;
-                            case MultiDBAptr.MDBType.MYSQL:
+                            case MultiDBAptr.MDBType.MySQL:
                                 sSql = "update IPOMidDayRecon set AppNo=" + lAppNo.ToString() + ",BidNo=" + iBidNo.ToString() + ",ExchUsecs='" + EscSql(sExchUsecs) + "',DtTime=now() where ExchUserId='" + EscSql(sExchUserId) + "' ";
                                 break;
                         }
@@ -1590,7 +1590,7 @@ namespace nexus_eipo
                             case MultiDBAptr.MDBType.MSSQL:
                                 sSql = "insert into IPOMidDayRecon (AppNo,BidNo,ExchUserId,ExchUsecs,DtTime) values (" + lAppNo.ToString() + "," + iBidNo.ToString() + ",'" + EscSql(sExchUserId) + "','" + EscSql(sExchUsecs) + "', getdate()) ";
                                 break;
-                            case MultiDBAptr.MDBType.MYSQL:
+                            case MultiDBAptr.MDBType.MySQL:
                                 sSql = "insert into IPOMidDayRecon (AppNo,BidNo,ExchUserId,ExchUsecs,DtTime) values (" + lAppNo.ToString() + "," + iBidNo.ToString() + ",'" + EscSql(sExchUserId) + "','" + EscSql(sExchUsecs) + "', now()) ";
                                 break;
                         }
@@ -1631,7 +1631,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select BidNo from IPOOrderMrv (nolock) where ExchOrderNo='" + EscSql(sExchOrderNo) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select BidNo from IPOOrderMrv where ExchOrderNo='" + EscSql(sExchOrderNo) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -1675,7 +1675,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select BeneficiaryId from IPOOrderMrv (nolock) where ExchOrderNo='" + EscSql(sExchOrderNo) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select BeneficiaryId from IPOOrderMrv where ExchOrderNo='" + EscSql(sExchOrderNo) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -1719,7 +1719,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select AppNo from IPOOrderMrv (nolock) where ExchOrderNo='" + EscSql(sExchOrderNo) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select AppNo from IPOOrderMrv where ExchOrderNo='" + EscSql(sExchOrderNo) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -1772,7 +1772,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "select Status from IPOOrderMrv (nolock) where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "select Status from IPOOrderMrv where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -1816,7 +1816,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,Status='" + sNewStatus + "',Text='Adapter error: " + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,Status='" + sNewStatus + "',Text='Adapter error: " + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -1855,7 +1855,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -1884,7 +1884,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -1919,7 +1919,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -1959,7 +1959,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -1991,7 +1991,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -2023,7 +2023,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -2060,7 +2060,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -2099,7 +2099,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -2144,7 +2144,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -2187,7 +2187,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -2222,7 +2222,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',Status='" + EscSql(sNewStatus) + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',Status='" + EscSql(sNewStatus) + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -2265,7 +2265,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -2303,7 +2303,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -2347,7 +2347,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }
@@ -2385,7 +2385,7 @@ namespace nexus_eipo
                     case MultiDBAptr.MDBType.MSSQL:
                         sSql = "update IPOOrderMrv set DtTime=getdate(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sSql = "update IPOOrderMrv set DtTime=now(),SeqNo=SeqNo+1,ExchOrderNo='" + EscSql(sExchOrderNo) + "',ReportLevel='" + EscSql(sReportLevel) + "',LineInfo='" + EscSql(sLineInfo) + "',ReportType='" + EscSql(sReportType) + "',ReportDate='" + EscSql(sReportDate) + "',ReportTime='" + EscSql(sReportTime) + "',ReportSize=" + iReportSize + ",ExchangeTime='" + EscSql(sExchangeTime) + "',ExchOrderUpdateTime='" + EscSql(sExchOrderUpdateTime) + "',ExchUsecs='" + EscSql(sExchUsecs) + "',ExchBrokerId='" + EscSql(sExchBrokerId) + "',ExchBranchId='" + EscSql(sExchBranchId) + "',Status='" + sNewStatus + "',Text='" + EscSql(sText) + "' where AppNo=" + lAppNo + " and BidNo=" + iBidNo + " and IPOAccountId='" + EscSql(sIPOAccountId) + "' and IssueID='" + EscSql(sIssueId) + "' and ExchSeg='" + EscSql(sExchSeg) + "' ";
                         break;
                 }

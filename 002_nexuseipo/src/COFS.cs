@@ -32,7 +32,7 @@ namespace nexus_eipo
 			{
 				switch(MDBOps.oDBType)
 				{
-					case MDBType.MSSQLServer:
+					case MDBType.MSSQL:
 						sQry="select IssueId from IPOOFSIssues (nolock) where ExchSeg='" + SqlStr(sExchSeg) + "' and IssueId='" + SqlStr(sIssueId) + "' ";
 						break;
 					case MDBType.MySQL:

@@ -108,11 +108,11 @@ namespace nexus_eipo
                 string sQry = "";
                 switch (MDBOps.oDBType)
                 {
-                    case MultiDBAptr.MDBType.MSSQLS:
+                    case MultiDBAptr.MDBType.MSSQL:
                         // The table name is pasted into the query text unquoted.
                         sQry = "select * from " + sVersTab + " (nolock) ";
                         break;
-                    case MultiDBAptr.MDBType.MYSQL:
+                    case MultiDBAptr.MDBType.MySQL:
                         sQry = "select * from " + sVersTab + " ";
                         break;
                 }
@@ -154,7 +154,7 @@ namespace nexus_eipo
                 return new string[] { "E", "DB Exception: " + Ex.Message };
             }
         }
-        internal static DataSet ExecSelect(CommandType oCmdType, String sCommand, MDBParam[] oaParam)
+        internal static DataSet ExecSelect(CommandType oCmdType, String sCommand, MDBParam[] oaParam = null)
         {
             MultiDBAptr.MDB oMDB = null;
             try
@@ -172,7 +172,7 @@ namespace nexus_eipo
                 throw new Exception("[MDBOps.ExecSelect]: " + Ex.Message);
             }
         }
-        internal static int ExecNonSelect(CommandType oCmdType, String sCommand, MDBParam[] oaParam)
+        internal static int ExecNonSelect(CommandType oCmdType, String sCommand, MDBParam[] oaParam = null)
         {
             MultiDBAptr.MDB oMDB = null;
             try

@@ -9,7 +9,7 @@ namespace nexus_eipo
     /// Escapes text that is pasted straight into a single-quoted SQL literal. Every free-text value
     /// going into a built query in this file must pass through Quote.
     /// </summary>
-    internal static class CSqlText
+    internal static partial class CSqlText
     {
         public static string Quote(string sValue)
         {
@@ -18,7 +18,7 @@ namespace nexus_eipo
             // a backslash inside a string literal as an escape, so on MySQL a\b becomes a\\b as
             // well.
             string s = (sValue ?? "").Replace("'", "''");
-            if (MDBOps.oDBType == MDBType.MY_SQL) { s = s.Replace("\\", "\\\\"); }
+            if (MDBOps.oDBType == MDBType.MySQL) { s = s.Replace("\\", "\\\\"); }
             return s;
         }
     }
@@ -66,7 +66,7 @@ namespace nexus_eipo
                 // and in the (nolock) hint.
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.SQL_SERVER:
+                    case MDBType.MSSQL:
                         sDtTimeSelectClause = "convert(varchar,A.DtTime,103) DtTime";
                         // Style 103 reads the text as dd/mm/yyyy, the same format TryParseDateBrit
                         // accepted above. The date text itself goes into the query, not the parsed
@@ -97,7 +97,7 @@ namespace nexus_eipo
                         }
                         sQry += "order by A.DtTime ";
                         break;
-                    case MDBType.MY_SQL:
+                    case MDBType.MySQL:
                         sDtTimeSelectClause = "date_format(A.DtTime,'%d/%m/%Y') DtTime";
                         sDtTimeFromClause = "A.DtTime>=str_to_date('" + sFromDate + "','%d/%m/%Y')";
                         // Same exclusive next-day bound as the SQL Server branch, so both
@@ -195,12 +195,12 @@ namespace nexus_eipo
 
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.SQL_SERVER:
+                    case MDBType.MSSQL:
                         // Removes every allotment row for the issue in that segment. Nothing is
                         // deleted when none match, and the response is still SUCCESS.
                         sQry = "delete from IPOAllotments where ExchSeg='" + sExchSeg + "' and IssueId='" + CSqlText.Quote(sIssueId) + "' ";
                         break;
-                    case MDBType.MY_SQL:
+                    case MDBType.MySQL:
                         sQry = "delete from IPOAllotments where ExchSeg='" + sExchSeg + "' and IssueId='" + CSqlText.Quote(sIssueId) + "' ";
                         break;
                 }
@@ -295,13 +295,13 @@ namespace nexus_eipo
                 string sAccId = "", sBroker = "";
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.SQL_SERVER:
+                    case MDBType.MSSQL:
                         // The BidNo=1 row supplies the account and broker for the whole
                         // application. Without that row nothing is inserted.
                         sQry = "select IPOAccountId,Broker from IPOOrderMrv (nolock) where AppNo=" +
                             lAppNo + " and BidNo=1 and IssueId='" + CSqlText.Quote(sIssueId) + "' and ExchSeg='" + sExchSeg + "' ";
                         break;
-                    case MDBType.MY_SQL:
+                    case MDBType.MySQL:
                         sQry = "select IPOAccountId,Broker from IPOOrderMrv where AppNo=" +
                             lAppNo + " and BidNo=1 and IssueId='" + CSqlText.Quote(sIssueId) + "' and ExchSeg='" + sExchSeg + "' ";
                         break;
@@ -317,13 +317,13 @@ namespace nexus_eipo
 
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.SQL_SERVER:
+                    case MDBType.MSSQL:
                         // The timestamp is the database server's clock, not the caller's. The
                         // report handler filters and sorts on it.
                         sQry = "insert into IPOAllotments (DtTime,ExchSeg,IssueId,AccountId,Broker,AppNo,AllotQty,AllotPrice) values(getdate()," +
                             "'" + sExchSeg + "','" + CSqlText.Quote(sIssueId) + "','" + CSqlText.Quote(sAccId) + "','" + CSqlText.Quote(sBroker) + "'," + lAppNo + "," + dAllotQty + "," + dAllotPrice + ")";
                         break;
-                    case MDBType.MY_SQL:
+                    case MDBType.MySQL:
                         sQry = "insert into IPOAllotments (DtTime,ExchSeg,IssueId,AccountId,Broker,AppNo,AllotQty,AllotPrice) values(now()," +
                             "'" + sExchSeg + "','" + CSqlText.Quote(sIssueId) + "','" + CSqlText.Quote(sAccId) + "','" + CSqlText.Quote(sBroker) + "'," + lAppNo + "," + dAllotQty + "," + dAllotPrice + ")";
                         break;
@@ -410,11 +410,11 @@ namespace nexus_eipo
                 string sQry = "";
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.SQL_SERVER:
+                    case MDBType.MSSQL:
                         sQry = "select IPOAccountId,ClientName from IPOOrderMrv (nolock) where AppNo=" +
                             lAppNo + " and BidNo=1 and IssueId='" + CSqlText.Quote(sIssueId) + "' and ExchSeg='" + CSqlText.Quote(sExchSeg) + "' ";
                         break;
-                    case MDBType.MY_SQL:
+                    case MDBType.MySQL:
                         sQry = "select IPOAccountId,ClientName from IPOOrderMrv where AppNo=" +
                             lAppNo + " and BidNo=1 and IssueId='" + CSqlText.Quote(sIssueId) + "' and ExchSeg='" + CSqlText.Quote(sExchSeg) + "' ";
                         break;
@@ -514,10 +514,10 @@ namespace nexus_eipo
                 // The date text is passed to the procedure as entered (dd/mm/yyyy), so the
                 // procedure must read that format.
                 MDBOps.Proc oProc = new MDBOps.Proc("IPO_GetAppliedInfo");
-                oProc.AddParam("sFromDate", MDBParamType.MDBVarChar, ParameterDirection.Input, 50, sFromDate);
-                oProc.AddParam("sToDate", MDBParamType.MDBVarChar, ParameterDirection.Input, 50, sToDate);
-                oProc.AddParam("sIssueId", MDBParamType.MDBVarChar, ParameterDirection.Input, 50, sIssueId);
-                oProc.AddParam("sExchSeg", MDBParamType.MDBVarChar, ParameterDirection.Input, 50, sExchSeg);
+                oProc.AddParam("sFromDate", MDBParamType.VarChar, ParameterDirection.Input, 50, sFromDate);
+                oProc.AddParam("sToDate", MDBParamType.VarChar, ParameterDirection.Input, 50, sToDate);
+                oProc.AddParam("sIssueId", MDBParamType.VarChar, ParameterDirection.Input, 50, sIssueId);
+                oProc.AddParam("sExchSeg", MDBParamType.VarChar, ParameterDirection.Input, 50, sExchSeg);
                 dst = oProc.ExecSelect();
 
                 int iNoRecs = dst.Tables[0].Rows.Count;

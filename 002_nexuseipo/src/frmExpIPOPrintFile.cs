@@ -256,12 +256,12 @@ namespace nexus_eipo
             // Only the two database types are handled; any other leaves the query empty.
             switch (MDBOps.oDBType)
             {
-                case MultiDBAptr.MDBType.MSSQLS:
+                case MultiDBAptr.MDBType.MSSQL:
                     // Single quotes are doubled so an issue id containing a quote stays inside the
                     // string literal.
                     sQry = "select count(*) from IPOOrderMrv (nolock) where IssueId='" + sIssueId.Replace("'", "''") + "' and [Status]='exported' ";
                     break;
-                case MultiDBAptr.MDBType.MYSQL:
+                case MultiDBAptr.MDBType.MySQL:
                     // On MySQL backslashes are doubled as well, since a backslash escapes the next
                     // character there.
                     sQry = "select count(*) from IPOOrderMrv where IssueId='" + sIssueId.Replace("\\", "\\\\").Replace("'", "''") + "' and `Status`='exported' ";
@@ -335,7 +335,7 @@ namespace nexus_eipo
             // The stored procedure both selects the qualifying bids and may change their state;
             // this form only reads back its first result table.
             MDBOps.Proc cProc = new MDBOps.Proc("IPOPrintData_Export");
-            cProc.AddParam("vchIssueId", MultiDBAptr.MDBParamType.VARCHAR, ParameterDirection.Input, 50, sIssueId);
+            cProc.AddParam("vchIssueId", MultiDBAptr.MDBParamType.VarChar, ParameterDirection.Input, 50, sIssueId);
 
             DataSet dsinfo = new DataSet();
             try

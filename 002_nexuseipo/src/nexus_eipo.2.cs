@@ -7,7 +7,7 @@ using MultiDBAptr;
 
 namespace nexus_eipo
 {
-    internal static class CSqlText
+    internal static partial class CSqlText
     {
         internal static string Esc(string sValue)
         {
@@ -18,7 +18,7 @@ namespace nexus_eipo
 
             string sEscaped = sValue.Replace("'", "''");
 
-            if (MDBOps.oDBType == MDBType.MySql)
+            if (MDBOps.oDBType == MDBType.MySQL)
             {
                 sEscaped = sEscaped.Replace("\\", "\\\\");
             }
@@ -518,7 +518,7 @@ namespace nexus_eipo
 
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.Microsoft:
+                    case MDBType.MSSQL:
 
                         sSysDateFunc = "getdate()";
                         sAppDateConvert = "convert(datetime,'" + sAppDate + "',103)";
@@ -528,7 +528,7 @@ namespace nexus_eipo
 
                         break;
 
-                    case MDBType.MySql:
+                    case MDBType.MySQL:
 
                         sSysDateFunc = "now()";
                         sAppDateConvert = "str_to_date('" + sAppDate + "','%d/%m/%Y')";
@@ -659,7 +659,7 @@ namespace nexus_eipo
 
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.Microsoft:
+                    case MDBType.MSSQL:
 
                         if (CIPO.IsDupBrokerAppNoRange(sBroker, sIssueId, sExchSeg))
                         {
@@ -673,7 +673,7 @@ namespace nexus_eipo
 
                         break;
 
-                    case MDBType.MySql:
+                    case MDBType.MySQL:
 
                         if (CIPO.IsDupBrokerAppNoRange(sBroker, sIssueId, sExchSeg))
                         {
@@ -765,7 +765,7 @@ namespace nexus_eipo
 
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.Microsoft:
+                    case MDBType.MSSQL:
 
                         sORRange1AppDateBeginQryStr = "AppDate>=convert(datetime,'" + sORRange1AppDateBegin + "',103)";
                         sORRange1AppDateEndQryStr = "AppDate<dateadd(d,1,convert(datetime,'" + sORRange1AppDateEnd + "',103))";
@@ -774,7 +774,7 @@ namespace nexus_eipo
 
                         break;
 
-                    case MDBType.MySql:
+                    case MDBType.MySQL:
 
                         sORRange1AppDateBeginQryStr = "AppDate>=str_to_date('" + sORRange1AppDateBegin + "','%d/%m/%Y')";
                         sORRange1AppDateEndQryStr = "AppDate<date_add(str_to_date('" + sORRange1AppDateEnd + "','%d/%m/%Y'),interval 1 day)";
@@ -846,13 +846,13 @@ namespace nexus_eipo
                 
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.Microsoft:
+                    case MDBType.MSSQL:
 
                         sQry = "select distinct IssueId from IPOOrderMrv (nolock) ";
 
                         break;
 
-                    case MDBType.MySql:
+                    case MDBType.MySQL:
 
                         sQry = "select distinct IssueId from IPOOrderMrv ";
 

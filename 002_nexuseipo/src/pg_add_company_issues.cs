@@ -168,7 +168,7 @@ namespace nexus_eipo
 				
 				switch(MDBOps.oDBType)
 				{
-					case MDBType.MSSQLServer:
+					case MDBType.MSSQL:
 						// Style 103 is dd/mm/yyyy, matching the format validated above.
 						sOpenExpr="convert(datetime,'" + SqlStr(sTemp3) + "',103)";
 						sCloseExpr="convert(datetime,'" + SqlStr(sTemp4) + "',103)";

@@ -23,7 +23,7 @@ namespace nexus_eipo
         private static string SqlStr(string sVal)
         {
             string sOut = (sVal ?? "").Replace("'", "''");
-            if (MDBOps.oDBType == MDBType.MYSQL) sOut = sOut.Replace("\\", "\\\\");
+            if (MDBOps.oDBType == MDBType.MySQL) sOut = sOut.Replace("\\", "\\\\");
             return sOut;
         }
 
@@ -195,7 +195,7 @@ namespace nexus_eipo
                         // column is always stored as an empty string.
                         sQry = sQry + "values ('" + SqlStr(sIssueId) + "','" + SqlStr(sIssueType) + "','" + SqlStr(sInsType) + "'," + dFaceVal.ToString() + "," + dLoBand.ToString() + "," + dHiBand.ToString() + "," + sIOpen + "," + sICol + "," + sLMod + "," + iBidLot.ToString() + "," + dMinBidAmt.ToString() + "," + iMultQty.ToString() + "," + dIssSize.ToString() + ",'" + SqlStr(sIsEnam) + "','" + SqlStr(sRHPURL) + "','" + SqlStr(sNotes) + "','" + SqlStr(sExchSymbol) + "','" + SqlStr(sExchSymbol) + "','" + SqlStr(sGroup) + "'," + iAppNoStart.ToString() + "," + iAppNoEnd.ToString() + ",'" + SqlStr(sCloseTime) + "','" + SqlStr(sChqOrDD) + "','" + SqlStr(sChqBranch) + "','" + SqlStr(sChqPayableTo) + "','" + SqlStr(sRetailLimit) + "','" + SqlStr(sNonInstLimit) + "'," + dIPOPartialPrice.ToString() + "," + dIPODiscountPerc.ToString() + "," + iChqNoStart.ToString() + "," + iChqNoEnd.ToString() + ",'" + SqlStr(sTickSize) + "','" + sDiscVP + "','" + sSymbolToken + "','" + sExchSeg + "','" + sCutoffAllowed + "','" + SqlStr(sISIN) + "') ";
                         break;
-                    case MDBType.MYSQL:
+                    case MDBType.MySQL:
                         // The %d/%m/%Y pattern is the MySQL equivalent of MSSQL style 103.
                         sIOpen = "str_to_date('" + SqlStr((oReadMsg.MsgGetDataString(107, 0) ?? "").Trim()) + "','%d/%m/%Y')";
                         sICol = "str_to_date('" + SqlStr((oReadMsg.MsgGetDataString(107, 1) ?? "").Trim()) + "','%d/%m/%Y')";

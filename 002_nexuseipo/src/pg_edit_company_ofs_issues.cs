@@ -20,7 +20,7 @@ namespace nexus_eipo
         private static string SqlStr(string sVal)
         {
             string sOut = (sVal ?? "").Replace("'", "''");
-            if (MDBOps.oDBType == MDBType.MYSQL) sOut = sOut.Replace("\\", "\\\\");
+            if (MDBOps.oDBType == MDBType.MySQL) sOut = sOut.Replace("\\", "\\\\");
             return sOut;
         }
 
@@ -179,7 +179,7 @@ namespace nexus_eipo
                         // list. Numbers use the current culture's ToString(), as in the insert.
                         sQry = "update IPOOFSIssues set IssueType='" + SqlStr(sIssueType) + "',InstrumentType='" + SqlStr(sInsType) + "',FaceValue=" + dFaceVal.ToString() + ",LowBand=" + dLoBand.ToString() + ",HighBand=" + dHiBand.ToString() + ",IssueOpen=" + sIOpen + ",IssueClose=" + sICol + ",FinalModifDate=" + sLMod + ",BidLot=" + iBidLot.ToString() + ",MinBidAmt=" + dMinBidAmt.ToString() + ",MultQty=" + iMultQty.ToString() + ",IssueSize=" + dIssSize.ToString() + ",IsENAMCert='" + SqlStr(sIsEnam) + "',RHProspectusURL='" + SqlStr(sRHPURL) + "',Notes='" + SqlStr(sNotes) + "',SymbolName='" + SqlStr(sSymbolName) + "',CloseTime='" + SqlStr(sCloseTime) + "',AppNoStart=" + iAppNoStart.ToString() + ",AppNoEnd=" + iAppNoEnd.ToString() + ",ChequeOrDD='" + SqlStr(sChqOrDD) + "',ChequeBranch='" + SqlStr(sChqBranch) + "',ChequePayableTo='" + SqlStr(sChqPayableTo) + "',RetailLimit='" + SqlStr(sRetailLimit) + "',NonInstLimit='" + SqlStr(sNonInstLimit) + "',IPOPartialPrice=" + dIPOPartialPrice.ToString() + ",IPODiscountPerc=" + dIPODiscountPerc.ToString() + ",ChqNoStart=" + iChqNoStart.ToString() + ",ChqNoEnd=" + iChqNoEnd.ToString() + ",TickSize='" + SqlStr(sTickSize) + "',DiscVP='" + sDiscVP + "',Token='" + sSymbolToken + "',CutoffAllowed='" + sCutoffAllowed + "',ISIN='" + SqlStr(sISIN) + "' where ExchSeg='" + sExchSeg + "' and IssueId='" + SqlStr(sIssueId) + "' ";
                         break;
-                    case MDBType.MYSQL:
+                    case MDBType.MySQL:
                         sIOpen = "str_to_date('" + SqlStr((oReadMsg.MsgGetDataString(107, 0) ?? "").Trim()) + "','%d/%m/%Y')";
                         sICol = "str_to_date('" + SqlStr((oReadMsg.MsgGetDataString(107, 1) ?? "").Trim()) + "','%d/%m/%Y')";
                         sLMod = "str_to_date('" + SqlStr((oReadMsg.MsgGetDataString(107, 2) ?? "").Trim()) + "','%d/%m/%Y')";

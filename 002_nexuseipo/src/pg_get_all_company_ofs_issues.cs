@@ -39,7 +39,7 @@ namespace nexus_eipo
                         // transactions, at the risk of seeing rows that are not yet committed.
                         sQry = "select IssueId from IPOOFSIssues (nolock) where ExchSeg='" + sExchSeg + "' ";
                         break;
-                    case MDBType.MYSQL:
+                    case MDBType.MySQL:
                         sQry = "select IssueId from IPOOFSIssues where ExchSeg='" + sExchSeg + "' ";
                         break;
                 }

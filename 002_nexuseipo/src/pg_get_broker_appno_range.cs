@@ -32,7 +32,7 @@ namespace nexus_eipo
 
                 switch (MDBOps.oDBType)
                 {
-                    case MultiDBAptr.MDBType.SQLServer:
+                    case MultiDBAptr.MDBType.MSSQL:
                         {
                             // The two branches differ only in the nolock hint, which is SQL Server
                             // syntax.

@@ -58,7 +58,7 @@ namespace nexus_eipo
                                         from IPOOFSIssues (nolock) where ExchSeg='" + exchSeg + @"' and IssueOpen<=" + temp_SysDate + @" and IssueClose>" + temp_CalcDate + @" ";
                         break;
 
-                    case MDBType.MYSQL:
+                    case MDBType.MySQL:
                         temp_IssueOpen = "date_format(IssueOpen,'%d/%m/%Y') IssueOpen";
                         temp_IssueClose = "date_format(IssueClose,'%d/%m/%Y') IssueClose";
                         temp_FinalModifDate = "date_format(FinalModifDate,'%d/%m/%Y') FinalModifDate";

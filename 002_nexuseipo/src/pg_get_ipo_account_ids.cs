@@ -27,10 +27,10 @@ namespace nexus_eipo
                 // value or empty.
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.MSSql:
+                    case MDBType.MSSQL:
                         sQry = "select distinct IPOAccountId from IPOOrderMrv (nolock) ";
                         break;
-                    case MDBType.MySql:
+                    case MDBType.MySQL:
                         sQry = "select distinct IPOAccountId from IPOOrderMrv ";
                         break;
                 }

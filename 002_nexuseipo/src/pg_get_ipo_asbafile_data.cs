@@ -64,10 +64,10 @@ namespace nexus_eipo
                 var oProc = new MDBOps.Proc("IPO_GetAsbaFileData");
                 // Dates are passed as strings, so the procedure itself has to interpret them in
                 // dd/mm/yyyy form.
-                oProc.AddParam("sOpenDate", MDBParamType.DBString, ParameterDirection.Input, 50, sOpenDate);
-                oProc.AddParam("sCloseDate", MDBParamType.DBString, ParameterDirection.Input, 50, sCloseDate);
-                oProc.AddParam("sIssueId", MDBParamType.DBString, ParameterDirection.Input, 50, sIssueId);
-                oProc.AddParam("sExchSeg", MDBParamType.DBString, ParameterDirection.Input, 50, sExchSeg);
+                oProc.AddParam("sOpenDate", MDBParamType.VarChar, ParameterDirection.Input, 50, sOpenDate);
+                oProc.AddParam("sCloseDate", MDBParamType.VarChar, ParameterDirection.Input, 50, sCloseDate);
+                oProc.AddParam("sIssueId", MDBParamType.VarChar, ParameterDirection.Input, 50, sIssueId);
+                oProc.AddParam("sExchSeg", MDBParamType.VarChar, ParameterDirection.Input, 50, sExchSeg);
                 dst = oProc.ExecSelect();
 
                 int iCnt = dst.Tables[0].Rows.Count;

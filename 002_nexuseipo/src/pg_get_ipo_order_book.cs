@@ -68,7 +68,7 @@ namespace nexus_eipo
                 // loop reads them by name whatever the database type.
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.SQL_SERVER:
+                    case MDBType.MSSQL:
                         sDtTimeSel = "convert(varchar,O.DtTime,103)+' '+convert(varchar,O.DtTime,108) DtTime";
                         sAppDateSel = "convert(varchar,O.AppDate,103) AppDate";
                         sIssueOpenSel = "convert(varchar,I.IssueOpen,103) IssueOpen";
@@ -159,7 +159,7 @@ namespace nexus_eipo
                         // history handler.
                         sQry += "order by O.DtTime ";
                         break;
-                    case MDBType.MY_SQL:
+                    case MDBType.MySQL:
                         sDtTimeSel = "date_format(O.DtTime,'%d/%m/%Y %T') DtTime";
                         sAppDateSel = "date_format(O.AppDate,'%d/%m/%Y') AppDate";
                         sIssueOpenSel = "date_format(I.IssueOpen,'%d/%m/%Y') IssueOpen";

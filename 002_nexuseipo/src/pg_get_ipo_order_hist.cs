@@ -57,7 +57,7 @@ namespace nexus_eipo
                 // database type. If the type matches neither case, sQry keeps its previous value.
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.SQL_SERVER:
+                    case MDBType.MSSQL:
                         // Style 103 gives dd/mm/yyyy and style 108 gives hh:mi:ss, so DtTime comes
                         // out as "dd/mm/yyyy hh:mi:ss", the same text shape the MySQL branch
                         // builds with '%d/%m/%Y %T'.
@@ -89,7 +89,7 @@ namespace nexus_eipo
                         // stored, and the "Record i of n" numbering follows that order.
                         sQry += "order by O.SeqNo ";
                         break;
-                    case MDBType.MY_SQL:
+                    case MDBType.MySQL:
                         sDtTimeSel = "date_format(O.DtTime,'%d/%m/%Y %T') DtTime";
                         sIssueCloseSel = "date_format(O.AppDate,'%d/%m/%Y') AppDate";
                         sQry = "select " + sDtTimeSel + "," +

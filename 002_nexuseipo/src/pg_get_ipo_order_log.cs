@@ -21,7 +21,7 @@ namespace nexus_eipo
         private static string SqlSafe(string sValue)
         {
             string sEsc = sValue;
-            if (MDBOps.oDBType == MDBType.TYPE_MYSQL)
+            if (MDBOps.oDBType == MDBType.MySQL)
                 sEsc = sEsc.Replace("\\", "\\\\");
             return sEsc.Replace("'", "''");
         }
@@ -85,7 +85,7 @@ namespace nexus_eipo
                 // empty on the first call.
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.TYPE_MSSQL:
+                    case MDBType.MSSQL:
                         sCol_DtTime = "convert(varchar,O.DtTime,103)+' '+convert(varchar,O.DtTime,108) DtTime";
                         sCol_AppDate = "convert(varchar,O.AppDate,103) AppDate";
                         // Inclusive from midnight of the from-date, read as dd/mm/yyyy (style
@@ -114,7 +114,7 @@ namespace nexus_eipo
                         // which keeps the reply order stable.
                         sQry += "order by O.DtTime,O.AppNo,O.BidNo,O.SeqNo ";
                         break;
-                    case MDBType.TYPE_MYSQL:
+                    case MDBType.MySQL:
                         sCol_DtTime = "date_format(O.DtTime,'%d/%m/%Y %T') DtTime";
                         sCol_AppDate = "date_format(O.AppDate,'%d/%m/%Y') AppDate";
                         // str_to_date with '%d/%m/%Y' matches the dd/mm/yyyy validation and the

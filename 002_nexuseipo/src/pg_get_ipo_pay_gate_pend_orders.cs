@@ -30,7 +30,7 @@ namespace nexus_eipo
             string sEsc = sValue;
             // Backslashes are doubled only for MySQL, where a backslash inside a string literal
             // acts as an escape character. For example, a\b becomes a\\b.
-            if (MDBOps.oDBType == MDBType.TYPE_MYSQL)
+            if (MDBOps.oDBType == MDBType.MySQL)
                 sEsc = sEsc.Replace("\\", "\\\\");
             // Quotes are doubled after the backslash step. Done the other way round, the backslash
             // pass would never see the quotes anyway, so the order only matters for the MySQL
@@ -100,7 +100,7 @@ namespace nexus_eipo
                 // on the first call.
                 switch (MDBOps.oDBType)
                 {
-                    case MDBType.TYPE_MSSQL:
+                    case MDBType.MSSQL:
                         // Style 103 renders dd/mm/yyyy and style 108 renders hh:mi:ss. This yields
                         // DtTime such as "05/03/2024 14:07:09", matching the MySQL format below.
                         sCol_DtTime = "convert(varchar,O.DtTime,103)+' '+convert(varchar,O.DtTime,108) DtTime";
@@ -222,7 +222,7 @@ namespace nexus_eipo
                         sQry += "order by O.DtTime ";
                         break;
 
-                    case MDBType.TYPE_MYSQL:
+                    case MDBType.MySQL:
                         // %T is hh:mm:ss, so the MySQL output matches the MSSQL 103+108 format.
                         sCol_DtTime = "date_format(O.DtTime,'%d/%m/%Y %T') DtTime";
                         sCol_AppDate = "date_format(O.AppDate,'%d/%m/%Y') AppDate";

@@ -60,7 +60,7 @@ using System.Data;
                     string sDtTime = "", sAppDate = "", sIssueOpen = "", sIssueClose = "", sFinalModifDate = "", sAppDateF = "", sAppDateT = "", sNoLock = "";
                     switch (MDBOps.oDBType)
                     {
-                        case MultiDBAptr.MDBType.SQLServer:
+                        case MultiDBAptr.MDBType.MSSQL:
                             {
                                 // Style 101 renders dates as mm/dd/yyyy and style 108 as hh:mm:ss.
                                 // The MySQL branch produces the same text so clients see one

@@ -51,7 +51,7 @@ namespace nexus_eipo
 				string sDateExprStart="", sDateExprEnd="", sDateExprNextStart="";
 				switch(MDBOps.oDBType)
 				{
-					case MDBType.MSSQLServer:
+					case MDBType.MSSQL:
 						sDateExprStart="convert(datetime,'" + SqlStr(sAppDateStart) + "',103)";
 						// The end date is made exclusive by adding one day, so a query for
 						// 05/01/2024 to 05/01/2024 covers the whole of that day.

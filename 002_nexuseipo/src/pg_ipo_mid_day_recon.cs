@@ -36,7 +36,7 @@ namespace nexus_eipo
 				string sExchUserId=(oReadMsg.MsgGetDataString(64013, 0)??"").Trim();
 				switch(MDBOps.oDBType)
 				{
-					case MDBType.MSSQLServer:
+					case MDBType.MSSQL:
 						// A blank user id is still sent, which matches only rows whose ExchUserId
 						// is empty.
 						sQry="select ExchUsecs from IPOMidDayRecon (nolock) where ExchUserId ='" + SqlStr(sExchUserId) + "' ";
