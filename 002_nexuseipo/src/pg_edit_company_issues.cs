@@ -1,5 +1,6 @@
 using OmneWrapDotNet;
 using System;
+using System.Data;
 
 namespace nexus_eipo
 {

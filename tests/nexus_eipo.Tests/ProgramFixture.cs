@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Net.Sockets;
@@ -25,22 +26,53 @@ namespace nexus_eipo.Tests
             oConsole.Dispose();
         }
 
-        /// <summary>Sends one request line to an engine's port and returns the answer's lines, up to END.</summary>
+        /// <summary>Sends one request line to an engine's port and returns the answer's RP/ER lines, up to END.</summary>
         internal static string[] Request(string sLine, int iPort = 7102)
         {
-            using (TcpClient oClient = new TcpClient("127.0.0.1", iPort))
+            using (Peer oPeer = new Peer(iPort))
             {
-                NetworkStream oStream = oClient.GetStream();
-                byte[] baLine = Encoding.UTF8.GetBytes(sLine + "\n");
-                oStream.Write(baLine, 0, baLine.Length);
-                StreamReader oReader = new StreamReader(oStream);
-                var lstLines = new System.Collections.Generic.List<string>();
+                oPeer.Send(sLine);
+                var lstLines = new List<string>();
                 string sIn;
-                while ((sIn = oReader.ReadLine()) != null && sIn != "END")
+                while ((sIn = oPeer.ReadLine()) != null && sIn != "END")
                 {
-                    lstLines.Add(sIn);
+                    if (!sIn.StartsWith("BC|"))
+                    {
+                        lstLines.Add(sIn);
+                    }
                 }
                 return lstLines.ToArray();
+            }
+        }
+
+        /// <summary>A connection to one of the program's ports, as an adapter or client holds it.</summary>
+        internal class Peer : IDisposable
+        {
+            private readonly TcpClient oClient;
+            private readonly StreamReader oReader;
+
+            internal Peer(int iPort)
+            {
+                oClient = new TcpClient("127.0.0.1", iPort);
+                oClient.ReceiveTimeout = 5000;
+                oReader = new StreamReader(oClient.GetStream());
+                System.Threading.Thread.Sleep(100);
+            }
+
+            internal void Send(string sLine)
+            {
+                byte[] baLine = Encoding.UTF8.GetBytes(sLine + "\n");
+                oClient.GetStream().Write(baLine, 0, baLine.Length);
+            }
+
+            internal string ReadLine()
+            {
+                return oReader.ReadLine();
+            }
+
+            public void Dispose()
+            {
+                oClient.Close();
             }
         }
 
