@@ -4,18 +4,6 @@ DROP TABLE IF EXISTS DBVersion;
 CREATE TABLE DBVersion (VersionNo varchar(20) NOT NULL);
 INSERT INTO DBVersion (VersionNo) VALUES ('1.0.0');
 
-DROP TABLE IF EXISTS IPOOrderMrv;
-CREATE TABLE IPOOrderMrv (
-    AppNo bigint NOT NULL DEFAULT 0,
-    BidNo int NOT NULL DEFAULT 0,
-    IPOAccountId varchar(50) NOT NULL DEFAULT '',
-    IssueId varchar(50) NOT NULL DEFAULT '',
-    ExchSeg varchar(20) NOT NULL DEFAULT '',
-    AppDate datetime NULL,
-    NestOrderNumber bigint NULL,
-    Status varchar(50) NULL
-);
-
 DROP TABLE IF EXISTS IPOOFSOrderMrv;
 CREATE TABLE IPOOFSOrderMrv (
     NestOrderNumber bigint NULL
@@ -112,4 +100,167 @@ CREATE TABLE BrokerAppNoRanges (
     AppNoStart bigint NOT NULL,
     AppNoEnd bigint NOT NULL,
     PRIMARY KEY (Broker, IssueId, ExchSeg)
+);
+
+DROP TABLE IF EXISTS IPOOrderMrv;
+CREATE TABLE IPOOrderMrv (
+    DtTime datetime NULL,
+    AppNo bigint NOT NULL DEFAULT 0,
+    AlphaAppNo varchar(50) NULL,
+    AppDate datetime NULL,
+    BidNo int NOT NULL DEFAULT 0,
+    SeqNo int NOT NULL DEFAULT 0,
+    UserId varchar(50) NULL,
+    Broker varchar(50) NULL,
+    SubBroker varchar(50) NULL,
+    IPOAccountId varchar(50) NOT NULL DEFAULT '',
+    ClientID varchar(50) NULL,
+    ClientName varchar(100) NULL,
+    ClientId2 varchar(50) NULL,
+    ClientId3 varchar(50) NULL,
+    ClientName2 varchar(100) NULL,
+    ClientName3 varchar(100) NULL,
+    Age1 varchar(10) NULL,
+    Age2 varchar(10) NULL,
+    Age3 varchar(10) NULL,
+    PANNo1 varchar(20) NULL,
+    PANNo2 varchar(20) NULL,
+    PANNo3 varchar(20) NULL,
+    Category varchar(20) NULL,
+    LocationId varchar(50) NULL,
+    RouteToRMS varchar(20) NULL,
+    ExchUser varchar(50) NULL,
+    DPType varchar(20) NULL,
+    DPId varchar(50) NULL,
+    DPName varchar(100) NULL,
+    BeneficiaryId varchar(50) NULL,
+    BankAccountNo varchar(50) NULL,
+    BankName varchar(100) NULL,
+    BankBranch varchar(100) NULL,
+    BankAddress varchar(255) NULL,
+    IssueId varchar(50) NOT NULL DEFAULT '',
+    Symbol varchar(50) NULL,
+    SymbolName varchar(100) NULL,
+    Series varchar(50) NULL,
+    BSEScripCode varchar(50) NULL,
+    TransactionType varchar(50) NULL,
+    QuanToFill double NULL,
+    PriceToFill double NULL,
+    Amount double NULL,
+    OrderType varchar(50) NULL,
+    CutOff varchar(5) NULL,
+    MarginRate double NULL,
+    MinQty double NULL,
+    MultQty double NULL,
+    LowBand double NULL,
+    HighBand double NULL,
+    RefundType varchar(100) NULL,
+    CustomerFirm varchar(5) NULL,
+    OrderDuration varchar(20) NULL,
+    ExchSeg varchar(20) NOT NULL DEFAULT '',
+    Status varchar(50) NULL,
+    PrevAdptrStat varchar(50) NULL,
+    Text varchar(500) NULL,
+    RTGSCode varchar(20) NULL,
+    ChequeOrDD varchar(50) NULL,
+    ChequeNo varchar(20) NULL,
+    ChequeBranch varchar(100) NULL,
+    ChequePayableTo varchar(100) NULL,
+    NestOrderNumber bigint NULL,
+    IPORMSPrice double NULL,
+    IPORMSAmt double NULL,
+    RMSAmount double NULL,
+    RMSValidated varchar(5) NULL,
+    OrderSource varchar(50) NULL,
+    OrderGenerationType varchar(20) NULL,
+    ExchOrderNo varchar(50) NULL,
+    ExchOrderUpdateTime varchar(50) NULL,
+    ExchangeTime varchar(50) NULL,
+    ExchUsecs varchar(50) NULL,
+    ExchAccountId varchar(50) NULL,
+    ExchBrokerId varchar(50) NULL,
+    ExchBranchId varchar(50) NULL,
+    ReportType varchar(50) NULL,
+    ReportLevel varchar(50) NULL,
+    ReportDate varchar(20) NULL,
+    ReportTime varchar(20) NULL,
+    ReportSize int NULL,
+    LineInfo varchar(100) NULL,
+    ASBAStatus varchar(50) NULL,
+    ASBARejReason varchar(255) NULL,
+    ASBAAmt double NULL
+);
+
+DROP TABLE IF EXISTS IPOOrderHist;
+CREATE TABLE IPOOrderHist LIKE IPOOrderMrv;
+
+DROP TABLE IF EXISTS DealerAddMrv;
+CREATE TABLE DealerAddMrv (
+    mnmUser varchar(50) NOT NULL PRIMARY KEY,
+    mnmBroker varchar(50) NULL,
+    mnmUsersExecutingBroker varchar(50) NULL,
+    mnmBranchId varchar(50) NULL,
+    mnmUserPrivileges varchar(20) NULL
+);
+
+DROP TABLE IF EXISTS BGCCodeMapping;
+CREATE TABLE BGCCodeMapping (
+    Broker varchar(50) NOT NULL,
+    BGCCode varchar(50) NULL
+);
+
+DROP TABLE IF EXISTS DealerExchMrv;
+CREATE TABLE DealerExchMrv (
+    mnmUser varchar(50) NOT NULL,
+    mnmExchSeg varchar(20) NOT NULL,
+    mnmLocationId varchar(50) NULL,
+    mnmRouteToRMS varchar(20) NULL,
+    mnmExchUser varchar(50) NULL,
+    mnmEnabledFlag varchar(1) NULL
+);
+
+DROP TABLE IF EXISTS ClientAddMrv;
+CREATE TABLE ClientAddMrv (
+    mnmAccountId varchar(50) NOT NULL PRIMARY KEY,
+    mnmAccountType varchar(20) NULL,
+    mnmAddress varchar(255) NULL,
+    mnmAddressCity varchar(100) NULL,
+    mnmCode varchar(50) NULL,
+    mnmNSEIPOPCode varchar(50) NULL,
+    mnmExchAccountId varchar(50) NULL,
+    mnmAccountName varchar(100) NULL,
+    mnmExchEnabled varchar(255) NULL,
+    mnmAccountStatus varchar(50) NULL
+);
+
+DROP TABLE IF EXISTS DPMasterMrv;
+CREATE TABLE DPMasterMrv (
+    mnmDPAccountNumber varchar(50) NOT NULL,
+    mnmBroker varchar(50) NOT NULL,
+    mnmDepository varchar(20) NULL,
+    mnmDPName varchar(100) NULL,
+    mnmAccountId1 varchar(50) NULL,
+    mnmAccountId2 varchar(50) NULL,
+    mnmAccountId3 varchar(50) NULL,
+    mnmAccountName1 varchar(100) NULL,
+    mnmAccountName2 varchar(100) NULL,
+    mnmAccountName3 varchar(100) NULL,
+    mnmPANNo1 varchar(20) NULL,
+    mnmPANNo2 varchar(20) NULL,
+    mnmPANNo3 varchar(20) NULL
+);
+
+DROP TABLE IF EXISTS ClntAsgn;
+CREATE TABLE ClntAsgn (
+    mnmUser varchar(50) NOT NULL,
+    mnmAccountId varchar(50) NOT NULL
+);
+
+DROP TABLE IF EXISTS IPOMidDayRecon;
+CREATE TABLE IPOMidDayRecon (
+    ExchUserId varchar(50) NOT NULL PRIMARY KEY,
+    AppNo bigint NULL,
+    BidNo int NULL,
+    ExchUsecs varchar(50) NULL,
+    DtTime datetime NULL
 );

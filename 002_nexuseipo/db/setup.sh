@@ -8,7 +8,7 @@ if ! mysqladmin ping --silent >/dev/null 2>&1; then
     for i in $(seq 60); do mysqladmin ping --silent >/dev/null 2>&1 && break; sleep 1; done
 fi
 mysql -uroot <<'SQL'
-CREATE DATABASE IF NOT EXISTS nexus_eipo;
+CREATE DATABASE IF NOT EXISTS nexus_eipo CHARACTER SET latin1;
 CREATE USER IF NOT EXISTS 'nexus_eipo'@'localhost' IDENTIFIED BY 'nexus_eipo_pwd';
 CREATE USER IF NOT EXISTS 'nexus_eipo'@'127.0.0.1' IDENTIFIED BY 'nexus_eipo_pwd';
 GRANT ALL ON nexus_eipo.* TO 'nexus_eipo'@'localhost';

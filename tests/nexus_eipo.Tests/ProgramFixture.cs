@@ -80,6 +80,25 @@ namespace nexus_eipo.Tests
         {
             MDBOps.ExecNonSelect(CommandType.Text, sQry);
         }
+
+        /// <summary>The first column of the first row, as text ("" when there is none).</summary>
+        internal static string Scalar(string sQry)
+        {
+            DataTable oTable = MDBOps.ExecSelect(CommandType.Text, sQry).Tables[0];
+            return oTable.Rows.Count > 0 ? oTable.Rows[0][0].ToString() : "";
+        }
+
+        /// <summary>Waits up to five seconds for a query to give the expected value, and returns the last value read.</summary>
+        internal static string WaitFor(string sQry, string sExpected)
+        {
+            string sValue = Scalar(sQry);
+            for (int i = 0; i < 50 && sValue != sExpected; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                sValue = Scalar(sQry);
+            }
+            return sValue;
+        }
     }
 
     [CollectionDefinition("program")]
