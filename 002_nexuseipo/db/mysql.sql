@@ -230,7 +230,9 @@ CREATE TABLE ClientAddMrv (
     mnmExchAccountId varchar(50) NULL,
     mnmAccountName varchar(100) NULL,
     mnmExchEnabled varchar(255) NULL,
-    mnmAccountStatus varchar(50) NULL
+    mnmAccountStatus varchar(50) NULL,
+    mnmEmailAddr varchar(100) NULL,
+    mnmCellAddr varchar(20) NULL
 );
 
 DROP TABLE IF EXISTS DPMasterMrv;

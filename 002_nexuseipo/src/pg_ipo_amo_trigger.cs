@@ -9,7 +9,7 @@ namespace nexus_eipo
     /// Releases parked after-hours bids to the exchange as SET orders. The caller is told only how
     /// many bids there are; the outcome of each bid goes to the log.
     /// </summary>
-    internal class pg_ipo_amo_trigger
+    internal class pg_ipo_amo_trigger : IWrpStdPage
     {
         public void Notify(WrpMsg oReadMsg, string sAdminSocket, string sSrvc, WrpResponseMessage oResponseMessage)
         {

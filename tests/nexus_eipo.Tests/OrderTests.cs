@@ -27,8 +27,8 @@ namespace nexus_eipo.Tests
             }
             ProgramFixture.Sql("insert into DealerAddMrv values ('U1','BRK1','SB1','BR1','full')");
             ProgramFixture.Sql("insert into DealerExchMrv values ('U1','nse_ipo','LOC1','RMS','EXU1','Y')");
-            ProgramFixture.Sql("insert into ClientAddMrv values ('ACC1','IND','12 Main Road','Mumbai','OLD1','400001','EXA1','Client One','nse_ipo,bse_ipo','Activated')");
-            ProgramFixture.Sql("insert into DPMasterMrv values ('IN30001','BRK1','NSDL','Some DP','CL1','','','Client One','','','ABCDE1234F','','')");
+            ProgramFixture.Sql("insert into ClientAddMrv values ('ACC1','IND','12 Main Road','Mumbai','OLD1','400001','EXA1','Client One','nse_ipo,bse_ipo','Activated','client@example.com','9800000000')");
+            ProgramFixture.Sql("insert into DPMasterMrv values ('IN30001','BRK1','NSDL','Some DP','ACC1','','','Client One','','','ABCDE1234F','','')");
             ProgramFixture.Sql("insert into BrokerAppNoRanges values ('BRK1','ACME','nse_ipo',1000,1999)");
             string sToday = DateTime.Today.ToString("dd/MM/yyyy");
             ProgramFixture.Request("RQ|add_company_issues" + IssueTests.IssueFields("ACME", "10", sToday, sToday));
