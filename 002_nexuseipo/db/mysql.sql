@@ -266,3 +266,73 @@ CREATE TABLE IPOMidDayRecon (
     ExchUsecs varchar(50) NULL,
     DtTime datetime NULL
 );
+
+DROP TABLE IF EXISTS IPOAllotments;
+CREATE TABLE IPOAllotments (
+    DtTime datetime NULL,
+    ExchSeg varchar(20) NOT NULL,
+    IssueId varchar(50) NOT NULL,
+    AccountId varchar(50) NULL,
+    Broker varchar(50) NULL,
+    AppNo bigint NOT NULL,
+    AllotQty double NULL,
+    AllotPrice double NULL
+);
+
+DELIMITER //
+
+-- One row per application of the issue applied for in the date range (dd/mm/yyyy), bids 1 to 3 side by side.
+DROP PROCEDURE IF EXISTS IPO_GetAppliedInfo //
+CREATE PROCEDURE IPO_GetAppliedInfo(IN sFromDate varchar(50), IN sToDate varchar(50), IN sIssueId varchar(50), IN sExchSeg varchar(50))
+BEGIN
+    SELECT AppNo, date_format(min(AppDate),'%d/%m/%Y') AppDate, IssueId, max(ClientID) ClientId, max(ClientName) ClientName,
+        max(BankAccountNo) BankAccountNo, max(DPType) Depository, max(BeneficiaryId) DPAccountNo, max(PANNo1) PAN,
+        max(case when BidNo=1 then QuanToFill end) Bid1Qty, max(case when BidNo=1 then PriceToFill end) Bid1Rate, max(case when BidNo=1 then Status end) Bid1Status,
+        max(case when BidNo=2 then QuanToFill end) Bid2Qty, max(case when BidNo=2 then PriceToFill end) Bid2Rate, max(case when BidNo=2 then Status end) Bid2Status,
+        max(case when BidNo=3 then QuanToFill end) Bid3Qty, max(case when BidNo=3 then PriceToFill end) Bid3Rate, max(case when BidNo=3 then Status end) Bid3Status
+    FROM IPOOrderMrv
+    WHERE AppDate >= str_to_date(sFromDate,'%d/%m/%Y') AND AppDate < date_add(str_to_date(sToDate,'%d/%m/%Y'), interval 1 day)
+        AND IssueId = sIssueId AND ExchSeg = sExchSeg
+    GROUP BY AppNo, IssueId
+    ORDER BY AppNo;
+END //
+
+-- The ASBA file rows: one per application of the issue applied for in the date range (dd/mm/yyyy).
+DROP PROCEDURE IF EXISTS IPO_GetAsbaFileData //
+CREATE PROCEDURE IPO_GetAsbaFileData(IN sOpenDate varchar(50), IN sCloseDate varchar(50), IN sIssueId varchar(50), IN sExchSeg varchar(50))
+BEGIN
+    SELECT max(Symbol) SecuritySymbol, max(BankAccountNo) AccountNumber, AlphaAppNo ApplicationNo, date_format(min(AppDate),'%d/%m/%Y') ApplicationDate,
+        max(IPOAccountId) ClientID, max(BeneficiaryId) BenefAcctNo, max(ClientName) ClientName, max(Category) SubCategory,
+        max(DPType) Depository, max(DPId) DPId, max(PANNo1) PAN,
+        max(case when BidNo=1 then QuanToFill end) Bid1Qty, max(case when BidNo=1 then PriceToFill end) Bid1Rate,
+        max(case when BidNo=2 then QuanToFill end) Bid2Qty, max(case when BidNo=2 then PriceToFill end) Bid2Rate,
+        max(case when BidNo=3 then QuanToFill end) Bid3Qty, max(case when BidNo=3 then PriceToFill end) Bid3Rate
+    FROM IPOOrderMrv
+    WHERE AppDate >= str_to_date(sOpenDate,'%d/%m/%Y') AND AppDate < date_add(str_to_date(sCloseDate,'%d/%m/%Y'), interval 1 day)
+        AND IssueId = sIssueId AND ExchSeg = sExchSeg
+    GROUP BY AlphaAppNo
+    ORDER BY AlphaAppNo;
+END //
+
+-- The issue's open (or already exported) bids, one row per application with the amount and bid
+-- quantities as numbers in the ...Wrds columns (the export window writes them in words); the bids are
+-- then marked exported.
+DROP PROCEDURE IF EXISTS IPOPrintData_Export //
+CREATE PROCEDURE IPOPrintData_Export(IN vchIssueId varchar(50))
+BEGIN
+    SELECT ExchSeg, AlphaAppNo AppNo, date_format(min(AppDate),'%d/%m/%Y') AppDate, IssueId, max(Symbol) Symbol,
+        max(ClientName) ClientName, max(PANNo1) PAN, max(DPType) Depository, max(DPId) DPId, max(BeneficiaryId) BeneficiaryId,
+        max(BankName) BankName, max(BankBranch) BankBranch, max(BankAccountNo) BankAccountNo,
+        max(case when BidNo=1 then QuanToFill else 0 end) Bid1Qty, cast(max(case when BidNo=1 then QuanToFill else 0 end) as char) Bid1QtyWrds, max(case when BidNo=1 then PriceToFill else 0 end) Bid1Rate,
+        max(case when BidNo=2 then QuanToFill else 0 end) Bid2Qty, cast(max(case when BidNo=2 then QuanToFill else 0 end) as char) Bid2QtyWrds, max(case when BidNo=2 then PriceToFill else 0 end) Bid2Rate,
+        max(case when BidNo=3 then QuanToFill else 0 end) Bid3Qty, cast(max(case when BidNo=3 then QuanToFill else 0 end) as char) Bid3QtyWrds, max(case when BidNo=3 then PriceToFill else 0 end) Bid3Rate,
+        max(Amount) OrderAmt, cast(max(Amount) as char) OrderAmtWrds
+    FROM IPOOrderMrv
+    WHERE IssueId = vchIssueId AND Status IN ('open','exported')
+    GROUP BY ExchSeg, AlphaAppNo, IssueId
+    ORDER BY ExchSeg, AlphaAppNo;
+
+    UPDATE IPOOrderMrv SET Status='exported', SeqNo=SeqNo+1, DtTime=now() WHERE IssueId = vchIssueId AND Status = 'open';
+END //
+
+DELIMITER ;
