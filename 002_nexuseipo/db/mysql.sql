@@ -51,46 +51,8 @@ CREATE TABLE IPOIssues (
 );
 
 DROP TABLE IF EXISTS IPOOFSIssues;
-CREATE TABLE IPOOFSIssues (
-    IssueId varchar(50) NOT NULL,
-    IssueType varchar(50) NULL,
-    InstrumentType varchar(50) NULL,
-    FaceValue double NULL,
-    LowBand double NULL,
-    HighBand double NULL,
-    IssueOpen datetime NULL,
-    IssueClose datetime NULL,
-    FinalModifDate datetime NULL,
-    BidLot int NULL,
-    MinBidAmt double NULL,
-    MultQty int NULL,
-    IssueSize double NULL,
-    IsENAMCert varchar(50) NULL,
-    RHProspectusURL varchar(255) NULL,
-    Notes varchar(255) NULL,
-    Symbol varchar(50) NULL,
-    SymbolName varchar(100) NULL,
-    `Group` varchar(50) NULL,
-    AppNoStart bigint NULL,
-    AppNoEnd bigint NULL,
-    CloseTime varchar(20) NULL,
-    ChequeOrDD varchar(50) NULL,
-    ChequeBranch varchar(100) NULL,
-    ChequePayableTo varchar(100) NULL,
-    RetailLimit varchar(50) NULL,
-    NonInstLimit varchar(50) NULL,
-    IPOPartialPrice double NULL,
-    IPODiscountPerc double NULL,
-    ChqNoStart bigint NULL,
-    ChqNoEnd bigint NULL,
-    TickSize varchar(20) NULL,
-    DiscVP varchar(5) NULL,
-    Token varchar(50) NULL,
-    ExchSeg varchar(20) NOT NULL,
-    CutoffAllowed varchar(5) NULL,
-    ISIN varchar(20) NULL,
-    PRIMARY KEY (ExchSeg, IssueId)
-);
+CREATE TABLE IPOOFSIssues LIKE IPOIssues;
+ALTER TABLE IPOOFSIssues DROP COLUMN TPIssueRef, ADD COLUMN CutoffAllowed varchar(5) NULL, ADD COLUMN ISIN varchar(20) NULL;
 
 DROP TABLE IF EXISTS BrokerAppNoRanges;
 CREATE TABLE BrokerAppNoRanges (
