@@ -40,7 +40,6 @@ namespace nexus_eipo
             }
 
             oConfig.Save(ConfigurationSaveMode.Modified);
-            ConfigurationManager.RefreshSection("appSettings");
         }
     }
 }

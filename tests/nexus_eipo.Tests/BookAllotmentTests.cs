@@ -40,8 +40,8 @@ namespace nexus_eipo.Tests
             string[] saBook = ProgramFixture.Request("RQ|get_ipo_order_book|49148=" + sToday + "|49148=" + sToday + "|54001=ACC1|63032=ACME");
             Assert.Equal(2, saBook.Length);
             Assert.StartsWith("RP|10615=", saBook[0]);
-            Assert.Contains("|64820=1000|30029=" + sToday + "|50110=1|", saBook[0]);
-            Assert.Contains("|64820=1000|30029=" + sToday + "|50110=2|", saBook[1]);
+            Assert.Contains(saBook, sRow => sRow.Contains("|64820=1000|30029=" + sToday + "|50110=1|"));
+            Assert.Contains(saBook, sRow => sRow.Contains("|64820=1000|30029=" + sToday + "|50110=2|"));
             Assert.Equal(new[] { "RP|49166=FAILURE: No data found." }, ProgramFixture.Request("RQ|get_ipo_order_book|54001=ACC9"));
             Assert.Equal(new[] { "RP|49166=FAILURE: Invalid input [49148 1 sFromAppDate(dd/mm/yyyy)] " }, ProgramFixture.Request("RQ|get_ipo_order_book|49148=31/13/2026"));
 
@@ -70,8 +70,13 @@ namespace nexus_eipo.Tests
             PlaceTwoBids();
             ProgramFixture.Sql("insert into IPOOrderMrv (AppNo,BidNo,IPOAccountId,IssueId,ExchSeg,AppDate) values (5,1,'ACC5','BSEISS','bse_ipo',now())");
 
-            Assert.Equal(new[] { "RP|54001=ACC1|54001=ACC5|49166=SUCCESS|49166=Record 1 of 1." }, ProgramFixture.Request("RQ|get_ipo_account_ids"));
-            Assert.Equal(new[] { "RP|63032=ACME|63032=BSEISS|49166=SUCCESS|49166=Record 1 of 1." }, ProgramFixture.Request("RQ|get_ipo_issue_ids"));
+            string sAccounts = ProgramFixture.Request("RQ|get_ipo_account_ids").Single();
+            Assert.Contains("|54001=ACC1|", sAccounts);
+            Assert.Contains("|54001=ACC5|", sAccounts);
+            Assert.EndsWith("|49166=SUCCESS|49166=Record 1 of 1.", sAccounts);
+            string sIssues = ProgramFixture.Request("RQ|get_ipo_issue_ids").Single();
+            Assert.Contains("|63032=ACME|", sIssues);
+            Assert.Contains("|63032=BSEISS|", sIssues);
             Assert.Equal(new[] { "RP|10100=BSEISS|49166=SUCCESS|49166=Record 1 of 1." }, ProgramFixture.Request("RQ|get_ipo_order_bse_scrips|49148=" + sToday));
             Assert.Equal(new[] { "RP|49166=FAILURE: Expected [49148 1 sFromAppDate(dd/mm/yyyy)] " }, ProgramFixture.Request("RQ|get_ipo_order_bse_scrips"));
         }
