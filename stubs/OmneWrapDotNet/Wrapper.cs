@@ -27,7 +27,7 @@ namespace OmneWrapDotNet
     {
         private readonly string sAdmSock;
         private readonly TcpListener oListener;
-        private readonly Dictionary<string, string> dictSrvcs = new Dictionary<string, string>();
+        private readonly Dictionary<string, Tuple<string, Type>> dictSrvcs = new Dictionary<string, Tuple<string, Type>>();
         private readonly List<Tuple<List<int>, List<string>, IWrpWatchCB>> lstSubs = new List<Tuple<List<int>, List<string>, IWrpWatchCB>>();
         private readonly List<WrpPeer> lstPeers = new List<WrpPeer>();
 
@@ -62,7 +62,11 @@ namespace OmneWrapDotNet
 
         public void RegisterSrvc(string sSrvc, string sClassName, WrpRegRqRule oRule)
         {
-            lock (dictSrvcs) { dictSrvcs[sSrvc] = sClassName; }
+            // The handler class is looked up once, among the types loaded now; null when there is none.
+            Type oType = AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException x) { return x.Types.Where(t => t != null).ToArray(); } })
+                .FirstOrDefault(t => t.Name == sClassName && typeof(IWrpStdPage).IsAssignableFrom(t) && !t.IsAbstract);
+            lock (dictSrvcs) { dictSrvcs[sSrvc] = Tuple.Create(sClassName, oType); }
         }
 
         public void Subscribe(List<int> oTags, List<string> oValues, IWrpWatchCB oWatchCB)
@@ -105,11 +109,10 @@ namespace OmneWrapDotNet
 
         internal void Serve(WrpPeer oPeer, string sSrvc, WrpMsg oMsg)
         {
-            string sClassName;
-            lock (dictSrvcs) { dictSrvcs.TryGetValue(sSrvc, out sClassName); }
-            Type oType = sClassName == null ? null : AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException x) { return x.Types.Where(t => t != null).ToArray(); } })
-                .FirstOrDefault(t => t.Name == sClassName && typeof(IWrpStdPage).IsAssignableFrom(t) && !t.IsAbstract);
+            Tuple<string, Type> oSrvc;
+            lock (dictSrvcs) { dictSrvcs.TryGetValue(sSrvc, out oSrvc); }
+            string sClassName = oSrvc == null ? null : oSrvc.Item1;
+            Type oType = oSrvc == null ? null : oSrvc.Item2;
             try
             {
                 if (oType == null)
