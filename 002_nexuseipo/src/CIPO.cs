@@ -1544,9 +1544,10 @@ namespace nexus_eipo
         }
 
         /// <summary>
-        /// Keeps one row per NSE exchange user with the last AppNo, BidNo and exchange time seen.
-        /// Other segments do nothing. Select then insert is not atomic, so two updates for a new
-        /// user at once can both insert.
+        /// Keeps one row per NSE exchange user with the last AppNo, BidNo and exchange time seen,
+        /// for segment nse_ipo and for nse_cm (the end-of-reconciliation time). Other segments do
+        /// nothing. Select then insert is not atomic, so two updates for a new user at once can
+        /// both insert.
         /// </summary>
         internal static void UpdateIPOMidDayRecon(string sExchUserId, long lAppNo, int iBidNo, string sExchSeg, string sExchUsecs)
         {
@@ -1555,7 +1556,7 @@ namespace nexus_eipo
 
             try
             {
-                if (sExchSeg == "nse_ipo")
+                if (sExchSeg == "nse_ipo" || sExchSeg == "nse_cm")
                 {
                     switch (MDBOps.oDBType)
                     {

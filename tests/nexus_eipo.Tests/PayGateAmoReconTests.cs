@@ -80,6 +80,7 @@ namespace nexus_eipo.Tests
             Assert.Equal(new[] { "RP|54026=123456|49166=SUCCESS|49166=Record 1 of 1." }, ProgramFixture.Request("RQ|ipo_mid_day_recon|64013=EXU1", 7101));
             Assert.Equal(new[] { "RP|49166=FAILURE: No data found." }, ProgramFixture.Request("RQ|ipo_mid_day_recon|64013=OTHER", 7101));
             Assert.Equal(new[] { "RP|64013=EXU1|49166=SUCCESS" }, ProgramFixture.Request("RQ|ipo_end_recon|64013=EXU1|54026=999", 7101));
+            Assert.Equal(new[] { "RP|54026=999|49166=SUCCESS|49166=Record 1 of 1." }, ProgramFixture.Request("RQ|ipo_mid_day_recon|64013=EXU1", 7101));
 
             string sToday = DateTime.Today.ToString("dd/MM/yyyy");
             string[] saPrint = ProgramFixture.Request("RQ|get_ipo_print_data|49148=" + sToday + "|63032=ACME", 7101);
