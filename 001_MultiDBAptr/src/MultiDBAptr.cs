@@ -157,10 +157,10 @@ namespace MultiDBAptr
                     for (int iParamNdx = 0; iParamNdx < iParamCnt; iParamNdx++)
                     {
                         oCmdParam = oCmd.Parameters[iParamNdx];
-                        if (oCmdParam.Direction == ParameterDirection.InputOutput || oCmdParam.Direction == ParameterDirection.Output)
+                        if (oCmdParam.Direction != ParameterDirection.Input)
                         {
-                            // Only InputOutput and Output parameters are copied back; Input and
-                            // ReturnValue parameters keep the value the caller set.
+                            // InputOutput, Output and ReturnValue parameters are copied back; Input
+                            // parameters keep the value the caller set.
                             oaParam[iParamNdx].oValue = oCmdParam.Value;
                         }
                     }
@@ -184,17 +184,22 @@ namespace MultiDBAptr
         }
 
         /// <summary>
-        /// Builds a new provider connection every time it is called. An earlier oCnn is replaced
-        /// without being disposed, so callers should call Disconnect first if a connection already
-        /// exists.
+        /// Builds a new provider connection every time it is called. An earlier oCnn, such as a
+        /// broken one, is disposed first.
         /// </summary>
         public void Connect()
         {
             try
             {
+                if (oCnn != null)
+                {
+                    oCnn.Dispose();
+                    oCnn = null;
+                }
+
                 // Make the connection object and set the connection string
                 String sCnnString = "";
-                // An oDBType outside the three cases leaves oCnn unchanged (possibly null), and
+                // An oDBType outside the three cases leaves oCnn null, and
                 // the ConnectionString assignment below then fails.
                 switch (oDBType)
                 {
@@ -523,10 +528,9 @@ namespace MultiDBAptr
                         break;
 
                     case MDBParamType.Decimal:
-                        // Decimal maps to Double on Oracle, so values beyond about 15 significant
-                        // digits lose precision, unlike the Decimal mapping for SQL Server and
-                        // MySQL.
-                        oParam.OracleType = OracleType.Double;
+                        // Number keeps a decimal's precision, like the Decimal mapping for SQL
+                        // Server and MySQL.
+                        oParam.OracleType = OracleType.Number;
                         break;
 
                     case MDBParamType.Int32:

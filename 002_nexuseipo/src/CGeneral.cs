@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Data;
 using System.Security.Cryptography;
+using System.Globalization;
 
 using OmneWrapDotNet;
 
@@ -213,7 +214,7 @@ namespace nexus_eipo
 
         internal static string ToWords(this double dNumber)
         {
-            string sWholeDecStr = dNumber.ToString();
+            string sWholeDecStr = dNumber.ToString(CultureInfo.InvariantCulture);
             string sWholeNumStr = "";
             string sDecimalStr = "";
 
@@ -230,6 +231,8 @@ namespace nexus_eipo
 
             long WholeNum = Int64.Parse(sWholeNumStr);
             long Decimal = Int64.Parse(sDecimalStr);
+            // Zeros right after the point are said one by one: 1.05 is "one point zero five".
+            string sLeadZeros = sDecimalStr.Substring(0, sDecimalStr.Length - sDecimalStr.TrimStart('0').Length).Replace("0", "zero ");
 
             sWholeNumStr = ToWords(WholeNum);
             sDecimalStr = ToWords(Decimal);
@@ -237,12 +240,13 @@ namespace nexus_eipo
             if (sDecimalStr == "zero")
                 return sWholeNumStr;
             else
-                return sWholeNumStr + " point " + sDecimalStr;
+                return sWholeNumStr + " point " + sLeadZeros + sDecimalStr;
         }
 
         internal static string ToCurrency(this double dNumber)
         {
-            string sWholeDecStr = dNumber.ToString();
+            // Rounded to whole paise.
+            string sWholeDecStr = dNumber.ToString("0.##", CultureInfo.InvariantCulture);
             string sWholeNumStr = "";
             string sDecimalStr = "";
 
@@ -492,7 +496,7 @@ namespace nexus_eipo
             }
             catch (Exception ex)
             {
-                throw new Exception("[DtbToDsvFile]: " + ex.Message);
+                throw new Exception("[DtbToDsvFile]: " + ex.Message, ex);
             }
         }
         #endregion // DSV Functions

@@ -8,7 +8,7 @@ namespace nexus_eipo
 {
     /// <summary>
     /// Static database helpers; each call opens a new connection and closes it before returning or
-    /// rethrowing.
+    /// rethrowing, except between BeginTran and EndTran, where a thread's calls share one.
     /// </summary>
     internal static class MDBOps
     {
@@ -20,6 +20,8 @@ namespace nexus_eipo
         internal static string sDBPwd;
         internal static int iDBQryTimeOutSecs;
         internal static string sCurrDBVer;
+        [ThreadStatic]
+        private static MDB oTranMDB;
         #endregion
 
         #region "DB version check"
@@ -71,6 +73,8 @@ namespace nexus_eipo
         {
             try
             {
+                if (oTranMDB != null)
+                    return oTranMDB;
                 MDB oMDB = new MDB(oDBType, sDBServer, sDBDatabase, sDBUserId, sDBPwd, iDBQryTimeOutSecs);
                 oMDB.Connect();
                 return oMDB;
@@ -84,7 +88,7 @@ namespace nexus_eipo
         {
             try
             {
-                if (oMDB != null)
+                if (oMDB != null && oMDB != oTranMDB)
                 {
                     try { oMDB.Disconnect(); }
                     catch { }
@@ -188,6 +192,29 @@ namespace nexus_eipo
             {
                 CloseCnn(oMDB);
                 throw new Exception("[MDBOps.ExecNonSelect]: " + Ex.Message);
+            }
+        }
+        /// <summary>
+        /// Starts a transaction on one connection, which this thread's calls use until EndTran.
+        /// </summary>
+        internal static void BeginTran()
+        {
+            MDB oMDB = OpenCnn();
+            try { oMDB.ExecNonSelect(CommandType.Text, oDBType == MDBType.MSSQL ? "begin transaction" : "start transaction", null); }
+            catch { CloseCnn(oMDB); throw; }
+            oTranMDB = oMDB;
+        }
+        /// <summary>
+        /// Commits or rolls back this thread's transaction, if one is open, and closes its connection.
+        /// </summary>
+        internal static void EndTran(bool bCommit)
+        {
+            MDB oMDB = oTranMDB;
+            oTranMDB = null;
+            if (oMDB != null)
+            {
+                try { oMDB.ExecNonSelect(CommandType.Text, bCommit ? "commit" : "rollback", null); }
+                finally { CloseCnn(oMDB); }
             }
         }
         /// <summary>

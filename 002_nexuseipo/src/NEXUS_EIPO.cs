@@ -1,6 +1,7 @@
 using System;
 using OmneWrapDotNet;
 using System.Data;
+using System.Globalization;
 using MultiDBAptr;
 
 namespace nexus_eipo
@@ -321,11 +322,11 @@ namespace nexus_eipo
                         // The timestamp is the database server's clock, not the caller's. The
                         // report handler filters and sorts on it.
                         sQry = "insert into IPOAllotments (DtTime,ExchSeg,IssueId,AccountId,Broker,AppNo,AllotQty,AllotPrice) values(getdate()," +
-                            "'" + sExchSeg + "','" + CSqlText.Quote(sIssueId) + "','" + CSqlText.Quote(sAccId) + "','" + CSqlText.Quote(sBroker) + "'," + lAppNo + "," + dAllotQty + "," + dAllotPrice + ")";
+                            "'" + sExchSeg + "','" + CSqlText.Quote(sIssueId) + "','" + CSqlText.Quote(sAccId) + "','" + CSqlText.Quote(sBroker) + "'," + lAppNo + "," + dAllotQty.ToString(CultureInfo.InvariantCulture) + "," + dAllotPrice.ToString(CultureInfo.InvariantCulture) + ")";
                         break;
                     case MDBType.MySQL:
                         sQry = "insert into IPOAllotments (DtTime,ExchSeg,IssueId,AccountId,Broker,AppNo,AllotQty,AllotPrice) values(now()," +
-                            "'" + sExchSeg + "','" + CSqlText.Quote(sIssueId) + "','" + CSqlText.Quote(sAccId) + "','" + CSqlText.Quote(sBroker) + "'," + lAppNo + "," + dAllotQty + "," + dAllotPrice + ")";
+                            "'" + sExchSeg + "','" + CSqlText.Quote(sIssueId) + "','" + CSqlText.Quote(sAccId) + "','" + CSqlText.Quote(sBroker) + "'," + lAppNo + "," + dAllotQty.ToString(CultureInfo.InvariantCulture) + "," + dAllotPrice.ToString(CultureInfo.InvariantCulture) + ")";
                         break;
                 }
                 // Each call adds a new row, so repeated requests for the same application give

@@ -478,7 +478,7 @@ namespace nexus_eipo
                     lBrokerAppNo.ToString() + "~" +
                     sAppDate + "~" +
                     iBidNo.ToString() + "~" +
-                    lSeqNoByAppNoBidNo.ToString() + "~" +
+                    (lSeqNoByAppNoBidNo + 1).ToString() + "~" +
                     "SET" + "~" +
                     dRTCBCode.ToString() + "~" +
                     sPANNo1 + "~" +
@@ -509,6 +509,8 @@ namespace nexus_eipo
                 
                 long lSeqNo = lSeqNoByAppNoBidNo;
                 
+                // The old bid is deleted and the new one inserted in one transaction.
+                MDBOps.BeginTran();
                 CIPO.DeleteIPOExistingBid(lBrokerAppNo, iBidNo, sAccountId, sIssueId, sExchSeg);
 
 
@@ -539,9 +541,11 @@ namespace nexus_eipo
                         break;
                 }
 
-                MDBOps.ExecNonSelect(CommandType.Text, sQry, null);
+                if (MDBOps.ExecNonSelect(CommandType.Text, sQry, null) <= 0)
+                    throw new Exception("Bid could not be saved in IPOOrderMrv.");
 
                 CIPO.InsertIPOOrderHist(lBrokerAppNo, iBidNo, sAccountId, sIssueId, sExchSeg);
+                MDBOps.EndTran(true);
 
 
                 WrpMsg oSendMsg = new WrpMsg();
@@ -550,7 +554,7 @@ namespace nexus_eipo
                 oSendMsg.MsgAddDataString(64820, sBrokerAppNo);
                 oSendMsg.MsgAddDataString(50110, iBidNo.ToString());
                 oSendMsg.MsgAddDataString(64001, lNestOrderNo.ToString());
-                oSendMsg.MsgAddDataString(10311, lSeqNoByAppNoBidNo.ToString());
+                oSendMsg.MsgAddDataString(10311, (lSeqNo + 1).ToString());
                 oSendMsg.MsgAddDataString(10303, "put order req received.");
                 oSendMsg.MsgAddDataString(49166, "SUCCESS");
 
@@ -588,6 +592,7 @@ namespace nexus_eipo
             }
             catch(Exception ex)
             {
+                MDBOps.EndTran(false);
                 if (bLogResponse)
                 {
                     CGeneral.LogToFile(sLog + "[PostOKResp Exception]: " + ex.Message);

@@ -116,6 +116,8 @@ namespace nexus_eipo
 					throw new Exception("Invalid input [" + ((int)10027).ToString() + " 1 MultQty].");
 				
 				sIsENAMCert=(oReadMsg.MsgGetDataString(10303, 0)??"").Trim();
+				// Tag 13004 is the notes and 10046 the prospectus URL, as in the edit and get handlers,
+				// so the insert writes sNotes into RHProspectusURL and sRHProspectusURL into Notes.
 				sRHProspectusURL=(oReadMsg.MsgGetDataString(13004, 0)??"").Trim();
 				sNotes=(oReadMsg.MsgGetDataString(10046, 0)??"").Trim();
 				

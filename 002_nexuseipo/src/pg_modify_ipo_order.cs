@@ -299,7 +299,7 @@ namespace nexus_eipo
                     lAppNo.ToString() + CConstants.COL_SEP +
                     sAppDate + CConstants.COL_SEP +
                     iBidNo.ToString() + CConstants.COL_SEP +
-                    lBSEScripCode.ToString() + CConstants.COL_SEP +
+                    (lBSEScripCode + 1).ToString() + CConstants.COL_SEP +
                     "MODIFY" + CConstants.COL_SEP +
                     dMarginRate.ToString()   + CConstants.COL_SEP +
                     sHldrPanDetails1 + CConstants.COL_SEP +
@@ -333,8 +333,9 @@ namespace nexus_eipo
                     sOrderSource + CConstants.COL_SEP +
                     sOrderDuration;
 
-				// Delete old order in IPOOrderMrv and insert new order in IPOOrderMrv
+				// Delete old order in IPOOrderMrv and insert new order in IPOOrderMrv, in one transaction
 				long lSeqNo = lBSEScripCode;
+				MDBOps.BeginTran();
 				CIPO.DeleteIPOExistingBid(lAppNo, iBidNo, sAccountId, sIssueId, sExchSeg);
 
 				string sSQL = "";
@@ -489,8 +490,11 @@ namespace nexus_eipo
                         break;
 				}
                 int iRet = MDBOps.ExecNonSelect(CommandType.Text, sSQL, null);
+                if (iRet <= 0)
+                    throw new Exception("Modified bid could not be saved in IPOOrderMrv.");
 
 				CIPO.InsertIPOOrderHist(lAppNo, iBidNo, sAccountId, sIssueId, sExchSeg);
+				MDBOps.EndTran(true);
 
                 // Send OKResp
                 WrpMsg oReturnMsg = new WrpMsg();
@@ -498,7 +502,7 @@ namespace nexus_eipo
                 oReturnMsg.MsgAddDataString(ITags.iAlphaAppNo, sAlphaAppNo);
                 oReturnMsg.MsgAddDataString(ITags.iBidNo, iBidNo.ToString());
                 oReturnMsg.MsgAddDataString(ITags.iNestOrderNo, lNestOrderNo.ToString());
-                oReturnMsg.MsgAddDataString(ITags.iOrderRefNo, lBSEScripCode.ToString());
+                oReturnMsg.MsgAddDataString(ITags.iOrderRefNo, (lSeqNo + 1).ToString());
                 oReturnMsg.MsgAddDataString(ITags.iServerSentText, "modify order req received.");
 				oReturnMsg.MsgAddDataString(ITags.iStatusInText, CConstants.STATUS_MESSAGE_SUCCESS);
 				CGeneral.SendAndLogResponse(oReturnMsg, oResponseMessage, sMethodName);
@@ -526,6 +530,7 @@ namespace nexus_eipo
             }
             catch (Exception e)
             {
+                MDBOps.EndTran(false);
                 if (bOKResponded)
                 {
                     CGeneral.LogToFile(sMethodName + "[PostOKResp Exception]: " + e.Message);

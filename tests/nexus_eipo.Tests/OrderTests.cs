@@ -57,7 +57,7 @@ namespace nexus_eipo.Tests
                 string[] saAnswer = ProgramFixture.Request("RQ|set_ipo_order" + ORDER);
                 Assert.Single(saAnswer);
                 Assert.StartsWith("RP|63001=nse_ipo|64820=1000|50110=1|64001=", saAnswer[0]);
-                Assert.EndsWith("|10311=0|10303=put order req received.|49166=SUCCESS", saAnswer[0]);
+                Assert.EndsWith("|10311=1|10303=put order req received.|49166=SUCCESS", saAnswer[0]);
 
                 string sAdapterRq = oAdapter.ReadLine();
                 Assert.StartsWith("RQ|nse_ipo_put_order_EXU1|3=ACME|", sAdapterRq);
@@ -99,6 +99,11 @@ namespace nexus_eipo.Tests
                 Assert.Equal("open", ProgramFixture.WaitFor(BID_STATUS, "open"));
                 Assert.Equal("300", ProgramFixture.Scalar("select QuanToFill from IPOOrderMrv where AppNo=1000"));
 
+                // A modification the table can't hold leaves the bid as it was.
+                Assert.Contains("FAILURE: ", ProgramFixture.Request("RQ|modify_ipo_order" + ORDER.Replace("64954=Fort Road", "64954=" + new string('A', 300)))[0]);
+                Assert.Equal("open", ProgramFixture.Scalar(BID_STATUS));
+                Assert.Equal("300", ProgramFixture.Scalar("select QuanToFill from IPOOrderMrv where AppNo=1000"));
+
                 Assert.EndsWith("|10303=cancel order req received.|49166=SUCCESS", ProgramFixture.Request("RQ|cancel_ipo_order|64820=1000|50110=1|54001=ACC1|63032=ACME")[0]);
                 string sCancelRq = oAdapter.ReadLine();
                 Assert.StartsWith("RQ|nse_ipo_cancel_order_EXU1|", sCancelRq);
@@ -108,6 +113,13 @@ namespace nexus_eipo.Tests
             }
             Assert.Equal(new[] { "RP|49166=FAILURE: Bid is not in cancellable status." }, ProgramFixture.Request("RQ|cancel_ipo_order|64820=1000|50110=1|54001=ACC1|63032=ACME"));
             Assert.Equal(new[] { "RP|49166=FAILURE: Bid info not found in IPOOrderMrv." }, ProgramFixture.Request("RQ|cancel_ipo_order|64820=1001|50110=1|54001=ACC1|63032=ACME"));
+        }
+
+        [Fact]
+        public void OrderWords_SayZerosAfterThePointAndRoundToPaise()
+        {
+            Assert.Equal("one point zero five", CGeneral.ToWords(1.05));
+            Assert.Equal("Rupees one thousand two hundred and thirty-four and paise fifty-seven only", CGeneral.ToCurrency(1234.567));
         }
 
         [Fact]

@@ -64,6 +64,16 @@ namespace nexus_eipo.Tests
 
             Assert.Equal(42, System.Convert.ToInt32(oaParam[1].GetParamValue()));
             Assert.Equal(21, System.Convert.ToInt32(oDS.Tables[0].Rows[0]["Given"]));
+
+            ProgramFixture.Sql("drop function if exists TestTriple");
+            ProgramFixture.Sql("create function TestTriple(iIn int) returns int deterministic return iIn * 3");
+            MDBParam[] oaFuncParam = {
+                new MDBParam("iIn", MDBParamType.Int32, ParameterDirection.Input, 0, 5),
+                new MDBParam("iRet", MDBParamType.Int32, ParameterDirection.ReturnValue, 0, null)
+            };
+            oMDB.ExecNonSelect(CommandType.StoredProcedure, "TestTriple", oaFuncParam);
+            oMDB.Disconnect();
+            Assert.Equal(15, System.Convert.ToInt32(oaFuncParam[1].GetParamValue()));
         }
     }
 }
