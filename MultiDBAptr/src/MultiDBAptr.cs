@@ -262,7 +262,7 @@ namespace MultiDBAptr
             {
                 if (oCnn != null)
                 {
-                    if (oCnn.State == System.Data.ConnectionState.Open)
+                    if (oCnn.State == ConnectionState.Open)
                     {
                         oCnn.Close();
                     }
@@ -413,7 +413,7 @@ namespace MultiDBAptr
     {
         internal string sName;
         internal MDBParamType oType;
-        internal System.Data.ParameterDirection oDirection;
+        internal ParameterDirection oDirection;
         internal int iSize;
         internal object oValue;
 
@@ -437,23 +437,23 @@ namespace MultiDBAptr
                 switch (oType)
                 {
                     case MDBParamType.DateTime:
-                        oParam.SqlDbType = System.Data.SqlDbType.DateTime;
+                        oParam.SqlDbType = SqlDbType.DateTime;
                         break;
 
                     case MDBParamType.Decimal:
-                        oParam.SqlDbType = System.Data.SqlDbType.Decimal;
+                        oParam.SqlDbType = SqlDbType.Decimal;
                         break;
 
                     case MDBParamType.Int32:
-                        oParam.SqlDbType = System.Data.SqlDbType.Int;
+                        oParam.SqlDbType = SqlDbType.Int;
                         break;
 
                     case MDBParamType.Int64:
-                        oParam.SqlDbType = System.Data.SqlDbType.BigInt;
+                        oParam.SqlDbType = SqlDbType.BigInt;
                         break;
 
                     case MDBParamType.VarChar:
-                        oParam.SqlDbType = System.Data.SqlDbType.VarChar;
+                        oParam.SqlDbType = SqlDbType.VarChar;
                         break;
                 }
                 oParam.Direction = oDirection;
@@ -564,7 +564,7 @@ namespace MultiDBAptr
             this.oValue = oValue;
         }
 
-        public System.Data.ParameterDirection GetParamDirection()
+        public ParameterDirection GetParamDirection()
         {
             return oDirection;
         }
