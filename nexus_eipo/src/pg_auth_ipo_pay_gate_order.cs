@@ -28,7 +28,7 @@ namespace nexus_eipo
                 int iBidNo;
                 // The bid number is read from tag 50110, while the error message names the
                 // ixChnl_bidno tag.
-                if (!int.TryParse((oReadMsg.MsgGetDataString(50110, 0) ?? "").Trim(), out iBidNo))
+                if (!int.TryParse((oReadMsg.MsgGetDataString((int)eOmneChannelTag.ixChnl_bidno, 0) ?? "").Trim(), out iBidNo))
                     throw new Exception("Invalid input [" + (int)eOmneChannelTag.ixChnl_bidno + " 1 iBidNo].");
 
                 string sIPOAccountId = (oReadMsg.MsgGetDataString((int)eOmneChannelTag.ixChnl_accountid, 0) ?? "").Trim();

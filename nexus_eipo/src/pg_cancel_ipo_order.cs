@@ -23,7 +23,7 @@ namespace nexus_eipo
                 string sAppNo = (oReadMsg.MsgGetDataString((int)eOmneChannelTag.ixChnl_alph_appno, 0) ?? "").Trim();
 
                 int iBidNo;
-                if (!int.TryParse((oReadMsg.MsgGetDataString(50110, 0) ?? "").Trim(), out iBidNo))
+                if (!int.TryParse((oReadMsg.MsgGetDataString((int)eOmneChannelTag.ixChnl_bidno, 0) ?? "").Trim(), out iBidNo))
                     throw new Exception("Invalid input [" + (int)eOmneChannelTag.ixChnl_bidno + " 1 iBidNo].");
 
                 string sIPOAccountId = (oReadMsg.MsgGetDataString((int)eOmneChannelTag.ixChnl_accountid, 0) ?? "").Trim();

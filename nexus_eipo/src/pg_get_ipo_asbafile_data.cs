@@ -33,7 +33,7 @@ namespace nexus_eipo
 
                 // Both dates are read from the same tag at indexes 0 and 1, so the caller must
                 // send the open date before the close date.
-                sOpenDate = (oReadMsg.MsgGetDataString(49148, 0) ?? "").Trim();
+                sOpenDate = (oReadMsg.MsgGetDataString((int)eOmneChannelTag.ixChnl_msg, 0) ?? "").Trim();
                 if (sOpenDate == "")
                     throw new Exception("Expected [" + (int)eOmneChannelTag.ixChnl_msg + " 1 sOpenDate(dd/mm/yyyy) " + (int)eOmneChannelTag.ixChnl_msg + " 1 sCloseDate(dd/mm/yyyy)] ");
                 DateTime dOpenDate;
@@ -42,7 +42,7 @@ namespace nexus_eipo
                 if (!CGeneral.TryParseDateBrit(sOpenDate, out dOpenDate))
                     throw new Exception("Invalid input [" + (int)eOmneChannelTag.ixChnl_msg + " 1 sOpenDate(dd/mm/yyyy)] ");
 
-                sCloseDate = (oReadMsg.MsgGetDataString(49148, 1) ?? "").Trim();
+                sCloseDate = (oReadMsg.MsgGetDataString((int)eOmneChannelTag.ixChnl_msg, 1) ?? "").Trim();
                 if (sCloseDate == "")
                     throw new Exception("Expected [" + (int)eOmneChannelTag.ixChnl_msg + " 1 sOpenDate(dd/mm/yyyy) " + (int)eOmneChannelTag.ixChnl_msg + " 1 sCloseDate(dd/mm/yyyy)] ");
                 DateTime dCloseDate;
@@ -51,11 +51,11 @@ namespace nexus_eipo
                 if (!CGeneral.TryParseDateBrit(sCloseDate, out dCloseDate))
                     throw new Exception("Invalid input [" + (int)eOmneChannelTag.ixChnl_msg + " 1 sCloseDate(dd/mm/yyyy)] ");
 
-                sIssueId = (oReadMsg.MsgGetDataString(63032, 0) ?? "").Trim();
+                sIssueId = (oReadMsg.MsgGetDataString((int)eOmneChannelTag.ixChnl_ipo_issueid, 0) ?? "").Trim();
                 if (sIssueId == "")
                     throw new Exception("Expected [" + (int)eOmneChannelTag.ixChnl_ipo_issueid + " 1 sIssueId] ");
 
-                sExchSeg = (oReadMsg.MsgGetDataString(63001, 0) ?? "").Trim();
+                sExchSeg = (oReadMsg.MsgGetDataString((int)eOmneChannelTag.ixChnl_ipo_exchseg, 0) ?? "").Trim();
                 if (sExchSeg == "")
                     throw new Exception("Expected [" + (int)eOmneChannelTag.ixChnl_ipo_exchseg + " 1 sExchSeg] ");
 

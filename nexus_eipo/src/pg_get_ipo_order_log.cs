@@ -39,9 +39,9 @@ namespace nexus_eipo
                 // Both dates come from the same tag, with index 0 as the from-date and index 1 as
                 // the to-date. They are not escaped, but each must pass TryParseDateBrit before
                 // use.
-                string sFromAppDate = (oReadMsg.MsgGetDataString(49148, 0) ?? "").Trim();
-                string sToAppDate = (oReadMsg.MsgGetDataString(49148, 1) ?? "").Trim();
-                string sUser = SqlSafe((oReadMsg.MsgGetDataString(31003, 0) ?? "").Trim());
+                string sFromAppDate = (oReadMsg.MsgGetDataString((int)eFixTags.TAG_TYPE_TAG, 0) ?? "").Trim();
+                string sToAppDate = (oReadMsg.MsgGetDataString((int)eFixTags.TAG_TYPE_TAG, 1) ?? "").Trim();
+                string sUser = SqlSafe((oReadMsg.MsgGetDataString((int)eFixTags.TAG_USERID, 0) ?? "").Trim());
 
                 // The from-date is checked before the to-date, so when both are bad only the
                 // from-date error is reported.

@@ -52,18 +52,18 @@ namespace nexus_eipo
                 // The two dates share one tag and are told apart by index: 0 is the from-date and
                 // 1 is the to-date. They are not passed through SqlSafe. Instead they must pass
                 // TryParseDateBrit before being placed into the query text.
-                string sFromAppDate = (oReadMsg.MsgGetDataString(49148, 0) ?? "").Trim();
-                string sToAppDate = (oReadMsg.MsgGetDataString(49148, 1) ?? "").Trim();
-                string sBroker = SqlSafe((oReadMsg.MsgGetDataString(64056, 0) ?? "").Trim());
-                string sClientId = SqlSafe((oReadMsg.MsgGetDataString(54001, 0) ?? "").Trim());
-                string sExchUser = SqlSafe((oReadMsg.MsgGetDataString(64013, 0) ?? "").Trim());
-                string sIssueId = SqlSafe((oReadMsg.MsgGetDataString(63032, 0) ?? "").Trim());
-                string sAlphaAppNo = SqlSafe((oReadMsg.MsgGetDataString(64820, 0) ?? "").Trim());
-                string sUser = SqlSafe((oReadMsg.MsgGetDataString(31003, 0) ?? "").Trim());
+                string sFromAppDate = (oReadMsg.MsgGetDataString((int)eFixTags.TAG_TYPE_TAG, 0) ?? "").Trim();
+                string sToAppDate = (oReadMsg.MsgGetDataString((int)eFixTags.TAG_TYPE_TAG, 1) ?? "").Trim();
+                string sBroker = SqlSafe((oReadMsg.MsgGetDataString((int)eFixTags.TAG_COMB_NAME, 0) ?? "").Trim());
+                string sClientId = SqlSafe((oReadMsg.MsgGetDataString((int)eFixTags.TAG_ACCOUNT, 0) ?? "").Trim());
+                string sExchUser = SqlSafe((oReadMsg.MsgGetDataString((int)eFixTags.TAG_TRADE_USER_ID, 0) ?? "").Trim());
+                string sIssueId = SqlSafe((oReadMsg.MsgGetDataString((int)eFixTags.TAG_ISSUE_ID, 0) ?? "").Trim());
+                string sAlphaAppNo = SqlSafe((oReadMsg.MsgGetDataString((int)eFixTags.TAG_ESIGN_ENCRY_SEQ_NO, 0) ?? "").Trim());
+                string sUser = SqlSafe((oReadMsg.MsgGetDataString((int)eFixTags.TAG_USERID, 0) ?? "").Trim());
                 // This value is upper-cased and is never placed in SQL directly. Only the fixed
                 // values "F" or "C" reach the query.
-                string sCustomerFirm = (oReadMsg.MsgGetDataString(54056, 0) ?? "").Trim().ToUpper();
-                string sExchSeg = SqlSafe((oReadMsg.MsgGetDataString(63001, 0) ?? "").Trim());
+                string sCustomerFirm = (oReadMsg.MsgGetDataString((int)eFixTags.TAG_SETTLMENTTYPE, 0) ?? "").Trim().ToUpper();
+                string sExchSeg = SqlSafe((oReadMsg.MsgGetDataString((int)eFixTags.TAG_TEI_EXT, 0) ?? "").Trim());
 
                 // An empty date skips this check and leaves that end of the range open. Any
                 // non-empty value that fails to parse stops the request with an "Invalid input"
