@@ -11,12 +11,12 @@ namespace nexus_eipo
     public class AdapterRequestCB : IWrpRqCB
     {
         #region "Glob Members"
-        internal long PERST_lAppNo;
-        internal int PERST_iBidNo;
-        internal string PERST_sIPOAccountId;
-        internal string PERST_sIssueId;
-        internal string PERST_sExchSeg;
-        internal string PERST_sAction;
+        internal long lAppNo;
+        internal int iBidNo;
+        internal string sIPOAccountId;
+        internal string sIssueId;
+        internal string sExchSeg;
+        internal string sAction;
         #endregion
         public void Notify(
             WrpRequest oRq,
@@ -35,15 +35,15 @@ namespace nexus_eipo
                     if (sRqError != "")
                     {
                         // No error means nothing is written; success is never recorded here.
-                        CIPO.UpdateIPOAdptrError(PERST_lAppNo, PERST_iBidNo, PERST_sIPOAccountId, PERST_sIssueId, PERST_sExchSeg, 
-                            sRqError, PERST_sAction);
+                        CIPO.UpdateIPOAdptrError(lAppNo, iBidNo, sIPOAccountId, sIssueId, sExchSeg, 
+                            sRqError, sAction);
                     }
                 }
             }
             catch (Exception Ex)
             {
-                CIPO.UpdateIPOAdptrError(PERST_lAppNo, PERST_iBidNo, PERST_sIPOAccountId, PERST_sIssueId, PERST_sExchSeg, 
-                    Ex.Message, PERST_sAction);
+                CIPO.UpdateIPOAdptrError(lAppNo, iBidNo, sIPOAccountId, sIssueId, sExchSeg, 
+                    Ex.Message, sAction);
             }
         }
     }

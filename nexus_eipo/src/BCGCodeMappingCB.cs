@@ -103,12 +103,12 @@ namespace nexus_eipo
 
             #region "Tags"
             //....of the retrieved response message
-            string PERSaScripCode = (oReadMsg.MsgGetDataString(64056, 0) ?? "").Trim();
-            string PERSsAppRefNo = (oReadMsg.MsgGetDataString(64058, 0) ?? "").Trim();
+            string sScripCode = (oReadMsg.MsgGetDataString(64056, 0) ?? "").Trim();
+            string sAppRefNo = (oReadMsg.MsgGetDataString(64058, 0) ?? "").Trim();
             #endregion
 
             // Messages without a scrip code are skipped and add no row.
-            if (PERSaScripCode == "")
+            if (sScripCode == "")
             {
                 return;
             }
@@ -117,12 +117,12 @@ namespace nexus_eipo
             {
                 case MultiDBAptr.MDBType.MSSQL:
                     sDBQry = "insert into BGCCodeMapping values " +
-                        "('" + PERSaScripCode.Replace("'", "''") + "','" + PERSsAppRefNo.Replace("'", "''") + "') ";
+                        "('" + sScripCode.Replace("'", "''") + "','" + sAppRefNo.Replace("'", "''") + "') ";
                     break;
                 case MultiDBAptr.MDBType.MySQL:
                     sDBQry = "insert into BGCCodeMapping values " +
-                        "('" + PERSaScripCode.Replace("\\", "\\\\").Replace("'", "''") + "','" +
-                        PERSsAppRefNo.Replace("\\", "\\\\").Replace("'", "''") + "') ";
+                        "('" + sScripCode.Replace("\\", "\\\\").Replace("'", "''") + "','" +
+                        sAppRefNo.Replace("\\", "\\\\").Replace("'", "''") + "') ";
                     break;
             }
             MDBOps.ExecNonSelect(System.Data.CommandType.Text, sDBQry, null);

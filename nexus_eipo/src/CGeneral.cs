@@ -115,7 +115,7 @@ namespace nexus_eipo
             "nineteen"
         };
 
-        internal static string[] saNumToWrodsTens = new string[]
+        internal static string[] saNumToWordsTens = new string[]
         {
             "zero",
             "ten",
@@ -197,7 +197,7 @@ namespace nexus_eipo
                     }
                     else
                     {
-                        var tens = saNumToWrodsTens[lNumber / 10];
+                        var tens = saNumToWordsTens[lNumber / 10];
 
                         if ((lNumber % 10) > 0)
                         {
@@ -282,17 +282,17 @@ namespace nexus_eipo
 
             byte[] encryptedBa;
 
-            using (RijndaelManaged RGNCrypto = new RijndaelManaged())
+            using (RijndaelManaged oRijndael = new RijndaelManaged())
             {
                 var key = new Rfc2898DeriveBytes(CGeneral.APP_NAME + "KEY_SUFFIX_PLACEHOLDER",
                                                     System.Text.Encoding.UTF8.GetBytes("SALT_PLACEHOLDER"));
 
-                RGNCrypto.Key = key.GetBytes(32);
-                RGNCrypto.IV = key.GetBytes(16);
+                oRijndael.Key = key.GetBytes(32);
+                oRijndael.IV = key.GetBytes(16);
 
                 using (var encryptStream = new System.IO.MemoryStream())
                 {
-                    using (var cryptoStream = new CryptoStream(encryptStream, RGNCrypto.CreateEncryptor(), CryptoStreamMode.Write))
+                    using (var cryptoStream = new CryptoStream(encryptStream, oRijndael.CreateEncryptor(), CryptoStreamMode.Write))
                     {
                         cryptoStream.Write(ba, 0, ba.Length);
                         cryptoStream.FlushFinalBlock();
@@ -311,17 +311,17 @@ namespace nexus_eipo
 
             byte[] decryptedBa;
 
-            using (RijndaelManaged RGNCrypto = new RijndaelManaged())
+            using (RijndaelManaged oRijndael = new RijndaelManaged())
             {
                 var key = new Rfc2898DeriveBytes(CGeneral.APP_NAME + "KEY_SUFFIX_PLACEHOLDER",
                                                     System.Text.Encoding.UTF8.GetBytes("SALT_PLACEHOLDER"));
 
-                RGNCrypto.Key = key.GetBytes(32);
-                RGNCrypto.IV = key.GetBytes(16);
+                oRijndael.Key = key.GetBytes(32);
+                oRijndael.IV = key.GetBytes(16);
 
                 using (var encryptStream = new System.IO.MemoryStream())
                 {
-                    using (var cryptoStream = new CryptoStream(encryptStream, RGNCrypto.CreateDecryptor(), CryptoStreamMode.Write))
+                    using (var cryptoStream = new CryptoStream(encryptStream, oRijndael.CreateDecryptor(), CryptoStreamMode.Write))
                     {
                         cryptoStream.Write(ba, 0, ba.Length);
                         cryptoStream.FlushFinalBlock();
@@ -598,12 +598,12 @@ namespace nexus_eipo
             sb.Length = 0;
         }
 
-        internal static void SendAndLogBcast(WrpMsg oElseMsg, WrpEngine oEngine, string sDevice, string sLogMethodName)
+        internal static void SendAndLogBcast(WrpMsg oBcastMsg, WrpEngine oEngine, string sDevice, string sLogMethodName)
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(sLogMethodName + "Sent Bcast (Dest: " + sDevice + "): " + CGeneral.sLogNewLine);
-            oElseMsg.MsgDump(sb);
-            oEngine.SendBcast(oElseMsg);
+            oBcastMsg.MsgDump(sb);
+            oEngine.SendBcast(oBcastMsg);
             CGeneral.LogToFile(sb.ToString());
             sb.Length = 0;
         }

@@ -1106,86 +1106,86 @@ namespace nexus_eipo
                 // Key fields are copied to the callback so the adapter reply can find the same
                 // IPOOrderMrv row.
                 AdapterRequestCB oRqCB = new AdapterRequestCB();
-                oRqCB.PERST_lAppNo = lAppNo;
-                oRqCB.PERST_iBidNo = iBidNo;
-                oRqCB.PERST_sIPOAccountId = sIPOAccountId;
-                oRqCB.PERST_sIssueId = sIssueId;
-                oRqCB.PERST_sExchSeg = sExchSeg;
-                oRqCB.PERST_sAction = sAction;
+                oRqCB.lAppNo = lAppNo;
+                oRqCB.iBidNo = iBidNo;
+                oRqCB.sIPOAccountId = sIPOAccountId;
+                oRqCB.sIssueId = sIssueId;
+                oRqCB.sExchSeg = sExchSeg;
+                oRqCB.sAction = sAction;
 
                 WrpRequest oReq = new WrpRequest(sAdptrReqName);
-                WrpMsg objReqMsg = oReq.GetRqMsg();
+                WrpMsg oReqMsg = oReq.GetRqMsg();
 
-                objReqMsg.MsgAddDataString(3, CGeneral.GetCol(sDataString, "~", 19));
-                objReqMsg.MsgAddDataString(10610, CGeneral.GetCol(sDataString, "~", 20));
-                objReqMsg.MsgAddDataString(64820, CGeneral.GetCol(sDataString, "~", 67));
-                objReqMsg.MsgAddDataString(64821, CGeneral.GetCol(sDataString, "~", 67));
-                objReqMsg.MsgAddDataString(64825, CGeneral.GetCol(sDataString, "~", 12));
-                objReqMsg.MsgAddDataString(12003, CGeneral.GetCol(sDataString, "~", 21));
-                objReqMsg.MsgAddDataString(12004, CGeneral.GetCol(sDataString, "~", 22));
+                oReqMsg.MsgAddDataString(3, CGeneral.GetCol(sDataString, "~", 19));
+                oReqMsg.MsgAddDataString(10610, CGeneral.GetCol(sDataString, "~", 20));
+                oReqMsg.MsgAddDataString(64820, CGeneral.GetCol(sDataString, "~", 67));
+                oReqMsg.MsgAddDataString(64821, CGeneral.GetCol(sDataString, "~", 67));
+                oReqMsg.MsgAddDataString(64825, CGeneral.GetCol(sDataString, "~", 12));
+                oReqMsg.MsgAddDataString(12003, CGeneral.GetCol(sDataString, "~", 21));
+                oReqMsg.MsgAddDataString(12004, CGeneral.GetCol(sDataString, "~", 22));
                 // Price is sent multiplied by 100, for example 125.5 becomes 12550. double.Parse
                 // uses the current culture and throws on an empty column.
-                objReqMsg.MsgAddDataString(10306, (double.Parse(CGeneral.GetCol(sDataString, "~", 23)) * 100).ToString());
-                objReqMsg.MsgAddDataString(12008, CGeneral.GetCol(sDataString, "~", 38));
-                objReqMsg.MsgAddDataString(54103, CGeneral.GetCol(sDataString, "~", 27));
-                objReqMsg.MsgAddDataString(13034, CGeneral.GetCol(sDataString, "~", 5));
-                objReqMsg.MsgAddDataString(64921, CGeneral.GetCol(sDataString, "~", 10));
-                objReqMsg.MsgAddDataString(64922, CGeneral.GetCol(sDataString, "~", 11));
-                objReqMsg.MsgAddDataString(54002, CGeneral.GetCol(sDataString, "~", 4));
-                objReqMsg.MsgAddDataString(64027, CGeneral.GetCol(sDataString, "~", 6));
-                objReqMsg.MsgAddDataString(54056, CGeneral.GetCol(sDataString, "~", 37));
-                objReqMsg.MsgAddDataString(50110, CGeneral.GetCol(sDataString, "~", 42));
+                oReqMsg.MsgAddDataString(10306, (double.Parse(CGeneral.GetCol(sDataString, "~", 23)) * 100).ToString());
+                oReqMsg.MsgAddDataString(12008, CGeneral.GetCol(sDataString, "~", 38));
+                oReqMsg.MsgAddDataString(54103, CGeneral.GetCol(sDataString, "~", 27));
+                oReqMsg.MsgAddDataString(13034, CGeneral.GetCol(sDataString, "~", 5));
+                oReqMsg.MsgAddDataString(64921, CGeneral.GetCol(sDataString, "~", 10));
+                oReqMsg.MsgAddDataString(64922, CGeneral.GetCol(sDataString, "~", 11));
+                oReqMsg.MsgAddDataString(54002, CGeneral.GetCol(sDataString, "~", 4));
+                oReqMsg.MsgAddDataString(64027, CGeneral.GetCol(sDataString, "~", 6));
+                oReqMsg.MsgAddDataString(54056, CGeneral.GetCol(sDataString, "~", 37));
+                oReqMsg.MsgAddDataString(50110, CGeneral.GetCol(sDataString, "~", 42));
                 // The issue type is looked up live from IPOIssues using the data string's IssueID
                 // (17) and ExchSeg (39). A missing issue throws and stops the send after the
                 // status has already changed.
-                objReqMsg.MsgAddDataString(63017, GetIPOIssueType(CGeneral.GetCol(sDataString, "~", 17), CGeneral.GetCol(sDataString, "~", 39)));
-                objReqMsg.MsgAddDataString(54001, CGeneral.GetCol(sDataString, "~", 3));
-                objReqMsg.MsgAddDataString(64916, CGeneral.GetCol(sDataString, "~", 46));
-                objReqMsg.MsgAddDataString(10615, CGeneral.GetCol(sDataString, "~", 41));
-                objReqMsg.MsgAddDataString(10100, sMAID);
-                objReqMsg.MsgAddDataString(63058, CGeneral.GetCol(sDataString, "~", 25));
-                objReqMsg.MsgAddDataString(64967, CGeneral.GetCol(sDataString, "~", 9));
-                objReqMsg.MsgAddDataString(64839, CGeneral.GetCol(sDataString, "~", 47));
-                objReqMsg.MsgAddDataString(21, CGeneral.ToWords(double.Parse(CGeneral.GetCol(sDataString, "~", 22))));
-                objReqMsg.MsgAddDataString(22, CGeneral.ToCurrency(double.Parse(CGeneral.GetCol(sDataString, "~", 23))));
+                oReqMsg.MsgAddDataString(63017, GetIPOIssueType(CGeneral.GetCol(sDataString, "~", 17), CGeneral.GetCol(sDataString, "~", 39)));
+                oReqMsg.MsgAddDataString(54001, CGeneral.GetCol(sDataString, "~", 3));
+                oReqMsg.MsgAddDataString(64916, CGeneral.GetCol(sDataString, "~", 46));
+                oReqMsg.MsgAddDataString(10615, CGeneral.GetCol(sDataString, "~", 41));
+                oReqMsg.MsgAddDataString(10100, sMAID);
+                oReqMsg.MsgAddDataString(63058, CGeneral.GetCol(sDataString, "~", 25));
+                oReqMsg.MsgAddDataString(64967, CGeneral.GetCol(sDataString, "~", 9));
+                oReqMsg.MsgAddDataString(64839, CGeneral.GetCol(sDataString, "~", 47));
+                oReqMsg.MsgAddDataString(21, CGeneral.ToWords(double.Parse(CGeneral.GetCol(sDataString, "~", 22))));
+                oReqMsg.MsgAddDataString(22, CGeneral.ToCurrency(double.Parse(CGeneral.GetCol(sDataString, "~", 23))));
                 // Amount is scaled by 100 in the same way as price, and also sent as currency text
                 // in field 23.
-                objReqMsg.MsgAddDataString(54043, (double.Parse(CGeneral.GetCol(sDataString, "~", 24)) * 100).ToString());
-                objReqMsg.MsgAddDataString(23, CGeneral.ToCurrency(double.Parse(CGeneral.GetCol(sDataString, "~", 24))));
-                objReqMsg.MsgAddDataString(64864, CGeneral.GetCol(sDataString, "~", 50));
-                objReqMsg.MsgAddDataString(64865, CGeneral.GetCol(sDataString, "~", 51));
-                objReqMsg.MsgAddDataString(64867, CGeneral.GetCol(sDataString, "~", 52));
-                objReqMsg.MsgAddDataString(64868, CGeneral.GetCol(sDataString, "~", 53));
-                objReqMsg.MsgAddDataString(64765, CGeneral.GetCol(sDataString, "~", 54));
-                objReqMsg.MsgAddDataString(10046, sAddress);
-                objReqMsg.MsgAddDataString(44513, sCity);
-                objReqMsg.MsgAddDataString(49023, sPinCode);
-                objReqMsg.MsgAddDataString(10102, CGeneral.GetCol(sDataString, "~", 55));
-                objReqMsg.MsgAddDataString(64932, CGeneral.GetCol(sDataString, "~", 56));
-                objReqMsg.MsgAddDataString(64933, CGeneral.GetCol(sDataString, "~", 57));
-                objReqMsg.MsgAddDataString(64836, CGeneral.GetCol(sDataString, "~", 58));
-                objReqMsg.MsgAddDataString(64930, CGeneral.GetCol(sDataString, "~", 59));
-                objReqMsg.MsgAddDataString(64929, CGeneral.GetCol(sDataString, "~", 60));
-                objReqMsg.MsgAddDataString(64928, CGeneral.GetCol(sDataString, "~", 61));
-                objReqMsg.MsgAddDataString(64953, CGeneral.GetCol(sDataString, "~", 13));
-                objReqMsg.MsgAddDataString(64911, CGeneral.GetCol(sDataString, "~", 14));
-                objReqMsg.MsgAddDataString(64969, CGeneral.GetCol(sDataString, "~", 15));
-                objReqMsg.MsgAddDataString(64954, CGeneral.GetCol(sDataString, "~", 16));
+                oReqMsg.MsgAddDataString(54043, (double.Parse(CGeneral.GetCol(sDataString, "~", 24)) * 100).ToString());
+                oReqMsg.MsgAddDataString(23, CGeneral.ToCurrency(double.Parse(CGeneral.GetCol(sDataString, "~", 24))));
+                oReqMsg.MsgAddDataString(64864, CGeneral.GetCol(sDataString, "~", 50));
+                oReqMsg.MsgAddDataString(64865, CGeneral.GetCol(sDataString, "~", 51));
+                oReqMsg.MsgAddDataString(64867, CGeneral.GetCol(sDataString, "~", 52));
+                oReqMsg.MsgAddDataString(64868, CGeneral.GetCol(sDataString, "~", 53));
+                oReqMsg.MsgAddDataString(64765, CGeneral.GetCol(sDataString, "~", 54));
+                oReqMsg.MsgAddDataString(10046, sAddress);
+                oReqMsg.MsgAddDataString(44513, sCity);
+                oReqMsg.MsgAddDataString(49023, sPinCode);
+                oReqMsg.MsgAddDataString(10102, CGeneral.GetCol(sDataString, "~", 55));
+                oReqMsg.MsgAddDataString(64932, CGeneral.GetCol(sDataString, "~", 56));
+                oReqMsg.MsgAddDataString(64933, CGeneral.GetCol(sDataString, "~", 57));
+                oReqMsg.MsgAddDataString(64836, CGeneral.GetCol(sDataString, "~", 58));
+                oReqMsg.MsgAddDataString(64930, CGeneral.GetCol(sDataString, "~", 59));
+                oReqMsg.MsgAddDataString(64929, CGeneral.GetCol(sDataString, "~", 60));
+                oReqMsg.MsgAddDataString(64928, CGeneral.GetCol(sDataString, "~", 61));
+                oReqMsg.MsgAddDataString(64953, CGeneral.GetCol(sDataString, "~", 13));
+                oReqMsg.MsgAddDataString(64911, CGeneral.GetCol(sDataString, "~", 14));
+                oReqMsg.MsgAddDataString(64969, CGeneral.GetCol(sDataString, "~", 15));
+                oReqMsg.MsgAddDataString(64954, CGeneral.GetCol(sDataString, "~", 16));
                 // Modify and cancel need the existing exchange order number, times and the status
                 // before the change. A new SET does not send these.
                 if ((sAction == "MODIFY") || (sAction == "CANCEL"))
                 {
-                    objReqMsg.MsgAddDataString(49238, CGeneral.GetCol(sDataString, "~", 33));
-                    objReqMsg.MsgAddDataString(64750, CGeneral.GetCol(sDataString, "~", 34));
-                    objReqMsg.MsgAddDataString(10327, CGeneral.GetCol(sDataString, "~", 35));
-                    objReqMsg.MsgAddDataString(10326, CGeneral.GetCol(sDataString, "~", 36));
-                    objReqMsg.MsgAddDataString(10303, sPreviousStatus);
+                    oReqMsg.MsgAddDataString(49238, CGeneral.GetCol(sDataString, "~", 33));
+                    oReqMsg.MsgAddDataString(64750, CGeneral.GetCol(sDataString, "~", 34));
+                    oReqMsg.MsgAddDataString(10327, CGeneral.GetCol(sDataString, "~", 35));
+                    oReqMsg.MsgAddDataString(10326, CGeneral.GetCol(sDataString, "~", 36));
+                    oReqMsg.MsgAddDataString(10303, sPreviousStatus);
                 }
 
                 // The request is only queued here, and the result arrives later through oRqCB.
-                EngADPTR.oEngine.AddRq(objReqMsg, (IWrpRqCB)oRqCB, oRefCookie);
+                EngADPTR.oEngine.AddRq(oReqMsg, oRqCB, oRefCookie);
 
-                CGeneral.LogReqSent(objReqMsg, sLogMethodName);
+                CGeneral.LogReqSent(oReqMsg, sLogMethodName);
 
             }
             catch (Exception e)

@@ -17,17 +17,17 @@ namespace nexus_eipo
         /// </summary>
         public void Notify(WrpMsg oReadMsg, string sAdminSocket)
         {
-            string sProcFileName = "[" + this.GetType().Name + ".Notify]: ";
+            string sLogPrefix = "[" + this.GetType().Name + ".Notify]: ";
             try
             {
                 // Logged before processing so every received broadcast is recorded even when
                 // order-update processing throws.
-                CGeneral.LogBcastReceived(oReadMsg, sProcFileName);
+                CGeneral.LogBcastReceived(oReadMsg, sLogPrefix);
                 CIPO.ProcessIPOOrderUpdates(oReadMsg);
             }
             catch (Exception ex)
             {
-                CGeneral.LogToFile("[Exception]: " + sProcFileName + ex.Message);
+                CGeneral.LogToFile("[Exception]: " + sLogPrefix + ex.Message);
             }
         }
     }

@@ -80,31 +80,31 @@ namespace nexus_eipo
 				double dLowBand=0, dHighBand=0;
 				// Tag 43433 carries two values: index 0 is the low price band and index 1 is the
 				// high band.
-				string sTemp1=(oReadMsg.MsgGetDataString(43433, 0)??"").Trim();
-				string sTemp2=(oReadMsg.MsgGetDataString(43433, 1)??"").Trim();
-				if(!double.TryParse(sTemp1, out dLowBand)||!double.TryParse(sTemp2, out dHighBand))
+				string sLowBand=(oReadMsg.MsgGetDataString(43433, 0)??"").Trim();
+				string sHighBand=(oReadMsg.MsgGetDataString(43433, 1)??"").Trim();
+				if(!double.TryParse(sLowBand, out dLowBand)||!double.TryParse(sHighBand, out dHighBand))
 					throw new Exception("Invalid input [" + ((int)43433).ToString() + " 1 LBand " +  ((int)43433).ToString() + " 1 HBand].");
 				
 				DateTime dSRTOpen, dSRTClose, dSRTFinalModifDate;
 				// Tag 107 carries three dd/mm/yyyy dates in order: open, close and final
 				// modification.
-				string sTemp3=(oReadMsg.MsgGetDataString(107, 0)??"").Trim();
-				string sTemp4=(oReadMsg.MsgGetDataString(107, 1)??"").Trim();
-				string sTemp5=(oReadMsg.MsgGetDataString(107, 2)??"").Trim();
+				string sIssueOpen=(oReadMsg.MsgGetDataString(107, 0)??"").Trim();
+				string sIssueClose=(oReadMsg.MsgGetDataString(107, 1)??"").Trim();
+				string sFinalModifDate=(oReadMsg.MsgGetDataString(107, 2)??"").Trim();
 				// The dates are only validated here; the raw strings are passed to the database,
 				// which parses them again with style 103 or '%d/%m/%Y'.
-				if(!CGeneral.TryParseDateBrit(sTemp3, out dSRTOpen)||
-				   !CGeneral.TryParseDateBrit(sTemp4, out dSRTClose)||
-				   !CGeneral.TryParseDateBrit(sTemp5, out dSRTFinalModifDate))
+				if(!CGeneral.TryParseDateBrit(sIssueOpen, out dSRTOpen)||
+				   !CGeneral.TryParseDateBrit(sIssueClose, out dSRTClose)||
+				   !CGeneral.TryParseDateBrit(sFinalModifDate, out dSRTFinalModifDate))
 					throw new Exception("Invalid input [" + ((int)107).ToString() + " 1 OpenDate(dd/mm/yyyy) " +  ((int)107).ToString() + " 1 CloseDate(dd/mm/yyyy) " +  ((int)107).ToString() + " 1 FinalModDate(dd/mm/yyyy)].");
 				
 				int iBidLot=0;
 				double dIssueSize=0;
 				// Tag 55 packs the bid lot (integer) at index 0 and the issue size (decimal) at
 				// index 1.
-				string sTemp6=(oReadMsg.MsgGetDataString(55, 0)??"").Trim();
-				string sTemp7=(oReadMsg.MsgGetDataString(55, 1)??"").Trim();
-				if(!int.TryParse(sTemp6, out iBidLot)||!double.TryParse(sTemp7, out dIssueSize))
+				string sBidLot=(oReadMsg.MsgGetDataString(55, 0)??"").Trim();
+				string sIssueSize=(oReadMsg.MsgGetDataString(55, 1)??"").Trim();
+				if(!int.TryParse(sBidLot, out iBidLot)||!double.TryParse(sIssueSize, out dIssueSize))
 					throw new Exception("Invalid input [" + ((int)55).ToString() + " 1 BidLot " +  ((int)55).ToString() + " 1 IssueSize].");
 				
 				double dMinBidAmt=0;
@@ -172,9 +172,9 @@ namespace nexus_eipo
 				{
 					case MDBType.MSSQL:
 						// Style 103 is dd/mm/yyyy, matching the format validated above.
-						sOpenExpr="convert(datetime,'" + SqlStr(sTemp3) + "',103)";
-						sCloseExpr="convert(datetime,'" + SqlStr(sTemp4) + "',103)";
-						sModifExpr="convert(datetime,'" + SqlStr(sTemp5) + "',103)";
+						sOpenExpr="convert(datetime,'" + SqlStr(sIssueOpen) + "',103)";
+						sCloseExpr="convert(datetime,'" + SqlStr(sIssueClose) + "',103)";
+						sModifExpr="convert(datetime,'" + SqlStr(sFinalModifDate) + "',103)";
 						sQry="insert into IPOIssues (IssueId,IssueType,InstrumentType,FaceValue,LowBand,HighBand,IssueOpen,IssueClose,FinalModifDate,"
 							+ "BidLot,MinBidAmt,MultQty,IssueSize,IsENAMCert,RHProspectusURL,Notes,Symbol,SymbolName,[Group],AppNoStart,AppNoEnd,CloseTime,"
 							+ "ChequeOrDD,ChequeBranch,ChequePayableTo,RetailLimit,NonInstLimit,IPOPartialPrice,IPODiscountPerc,"
@@ -185,9 +185,9 @@ namespace nexus_eipo
 						sQry+="values ('" + SqlStr(sTP) + "','" + SqlStr(sIssueType) + "','" + SqlStr(sInstrumentType) + "'," + dFaceValue.ToString() + "," + dLowBand.ToString() + "," + dHighBand.ToString() + "," + sOpenExpr + "," + sCloseExpr + "," + sModifExpr + "," + iBidLot.ToString() + "," + dMinBidAmt.ToString() + "," + iMultQty.ToString() + "," + dIssueSize.ToString() + ",'" + SqlStr(sIsENAMCert) + "','" + SqlStr(sNotes) + "','" + SqlStr(sRHProspectusURL) + "','" + SqlStr(sIssueId) + "','" + SqlStr(sSymbol) + "','" + SqlStr(sSymbolName) + "'," + lAppNoStart.ToString() + "," + lAppNoEnd.ToString() + ",'" + SqlStr(sCloseTime) + "','" + SqlStr(sChequeOrDD) + "','" + SqlStr(sChequeBranch) + "','" + SqlStr(sChequePayableTo) + "','" + SqlStr(sRetailLimit) + "','" + SqlStr(sNonInstLimit) + "'," + dIPOPartialPrice.ToString() + "," + dIPODiscountPerc.ToString() + "," + lChqNoStart.ToString() + "," + lChqNoEnd.ToString() + ",'" + SqlStr(sTickSize) + "','" + sIPODiscPriceType + "','" + SqlStr(sToken) + "','" + sExchSeg + "','" + SqlStr(sDiscVP) + "') ";
 						break;
 					case MDBType.MySQL:
-						sOpenExpr="str_to_date('" + SqlStr(sTemp3) + "','%d/%m/%Y')";
-						sCloseExpr="str_to_date('" + SqlStr(sTemp4) + "','%d/%m/%Y')";
-						sModifExpr="str_to_date('" + SqlStr(sTemp5) + "','%d/%m/%Y')";
+						sOpenExpr="str_to_date('" + SqlStr(sIssueOpen) + "','%d/%m/%Y')";
+						sCloseExpr="str_to_date('" + SqlStr(sIssueClose) + "','%d/%m/%Y')";
+						sModifExpr="str_to_date('" + SqlStr(sFinalModifDate) + "','%d/%m/%Y')";
 						sQry="insert into IPOIssues (IssueId,IssueType,InstrumentType,FaceValue,LowBand,HighBand,IssueOpen,IssueClose,FinalModifDate,"
 							+ "BidLot,MinBidAmt,MultQty,IssueSize,IsENAMCert,RHProspectusURL,Notes,Symbol,SymbolName,`Group`,AppNoStart,AppNoEnd,CloseTime,"
 							+ "ChequeOrDD,ChequeBranch,ChequePayableTo,RetailLimit,NonInstLimit,IPOPartialPrice,IPODiscountPerc,"

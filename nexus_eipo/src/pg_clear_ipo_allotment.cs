@@ -15,12 +15,12 @@ namespace nexus_eipo
         public void Notify(WrpMsg oReadMsg, string sAdminSocket,
             string sSrvc, WrpResponseMessage oResponseMessage)
         {
-            string sMthdName_Rep = "[" + this.GetType().Name + ".Notify]: ";
+            string sLogPrefix = "[" + this.GetType().Name + ".Notify]: ";
             bool bPostOKFlag = false;
 
             try
             {
-                CGeneral.LogReqReceived(oReadMsg, sMthdName_Rep);
+                CGeneral.LogReqReceived(oReadMsg, sLogPrefix);
 
                 string sExchSeg = (oReadMsg.MsgGetDataString((int)EIPO_FIX.SenderLocationID, 0) ?? "").Trim();
                 // Only these two literal values pass, which is why sExchSeg is placed in the SQL
@@ -43,12 +43,12 @@ namespace nexus_eipo
                 }
                 MDBOps.ExecNonSelect(CommandType.Text, sQry);
 
-                WrpMsg oLoginRespMsg = new WrpMsg();
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.SenderLocationID, sExchSeg);
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.SecondaryIssueID, sIssueId);
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.HumanReadableText, "clear_ipo_allotment req received.");
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "SUCCESS");
-                CGeneral.SendAndLogResponse(oLoginRespMsg, oResponseMessage, sMthdName_Rep);
+                WrpMsg oRespMsg = new WrpMsg();
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.SenderLocationID, sExchSeg);
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.SecondaryIssueID, sIssueId);
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.HumanReadableText, "clear_ipo_allotment req received.");
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "SUCCESS");
+                CGeneral.SendAndLogResponse(oRespMsg, oResponseMessage, sLogPrefix);
                 bPostOKFlag = true;
             }
             catch (Exception ex)
@@ -56,11 +56,11 @@ namespace nexus_eipo
                 // Once SUCCESS has been sent, a later error is only logged so the client never
                 // receives a FAILURE after a SUCCESS for the same request.
                 if (bPostOKFlag) {
-                    CGeneral.LogToFile(sMthdName_Rep + "[PostOKResp Exception]: " + ex.Message);
+                    CGeneral.LogToFile(sLogPrefix + "[PostOKResp Exception]: " + ex.Message);
                 } else {
-                    WrpMsg oLoginRespMsg = new WrpMsg();
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "FAILURE: " + ex.Message);
-                    CGeneral.SendAndLogResponse(oLoginRespMsg, oResponseMessage, sMthdName_Rep);
+                    WrpMsg oRespMsg = new WrpMsg();
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "FAILURE: " + ex.Message);
+                    CGeneral.SendAndLogResponse(oRespMsg, oResponseMessage, sLogPrefix);
                 }
             }
             finally

@@ -37,9 +37,9 @@ namespace nexus_eipo
                 // rather than rejecting the request.
                 string issueID = ((oReadMsg.MsgGetDataString(63032) ?? "").Trim());
 
-                string temp_IssueOpen = "";
-                string temp_IssueClose = "";
-                string temp_FinalModifDate = "";
+                string sIssueOpenSel = "";
+                string sIssueCloseSel = "";
+                string sFinalModifDateSel = "";
 
                 // Only MSSQL and MYSQL build a query. For any other type sQry stays empty, and the
                 // select fails into the FAILURE reply.
@@ -48,13 +48,13 @@ namespace nexus_eipo
                     case MDBType.MSSQL:
                         // Style 103 renders dates as dd/mm/yyyy, so a date sent to the client
                         // reads the same, e.g. 05/03/2024, as the MySQL branch's '%d/%m/%Y'.
-                        temp_IssueOpen = "convert(varchar,IssueOpen,103) IssueOpen";
-                        temp_IssueClose = "convert(varchar,IssueClose,103) IssueClose";
-                        temp_FinalModifDate = "convert(varchar,FinalModifDate,103) FinalModifDate";
+                        sIssueOpenSel = "convert(varchar,IssueOpen,103) IssueOpen";
+                        sIssueCloseSel = "convert(varchar,IssueClose,103) IssueClose";
+                        sFinalModifDateSel = "convert(varchar,FinalModifDate,103) FinalModifDate";
                         // [Group] is bracketed because GROUP is a reserved word. The IssueId value
                         // has its single quotes doubled so it stays inside its string literal.
                         sQry = @"select IssueId,IssueType,InstrumentType,FaceValue,LowBand,HighBand,"
-                                   + temp_IssueOpen + "," + temp_IssueClose + "," + temp_FinalModifDate
+                                   + sIssueOpenSel + "," + sIssueCloseSel + "," + sFinalModifDateSel
                                    + @",BidLot,IssueSize,MinBidAmt,MultQty,
                                         IsENAMCert,RHProspectusURL,Notes,Symbol,SymbolName,[Group],AppNoStart,AppNoEnd,
                                         CloseTime,ChequeOrDD,ChequeBranch,ChequePayableTo,RetailLimit,NonInstLimit,
@@ -63,11 +63,11 @@ namespace nexus_eipo
                         break;
 
                     case MDBType.MySQL:
-                        temp_IssueOpen = "date_format(IssueOpen,'%d/%m/%Y') IssueOpen";
-                        temp_IssueClose = "date_format(IssueClose,'%d/%m/%Y') IssueClose";
-                        temp_FinalModifDate = "date_format(FinalModifDate,'%d/%m/%Y') FinalModifDate";
+                        sIssueOpenSel = "date_format(IssueOpen,'%d/%m/%Y') IssueOpen";
+                        sIssueCloseSel = "date_format(IssueClose,'%d/%m/%Y') IssueClose";
+                        sFinalModifDateSel = "date_format(FinalModifDate,'%d/%m/%Y') FinalModifDate";
                         sQry = @"select IssueId,IssueType,InstrumentType,FaceValue,LowBand,HighBand,"
-                               + temp_IssueOpen + "," + temp_IssueClose + "," + temp_FinalModifDate
+                               + sIssueOpenSel + "," + sIssueCloseSel + "," + sFinalModifDateSel
                                + @",BidLot,IssueSize,MinBidAmt,MultQty,
                                     IsENAMCert,RHProspectusURL,Notes,Symbol,SymbolName,`Group`,AppNoStart,AppNoEnd,
                                     CloseTime,ChequeOrDD,ChequeBranch,ChequePayableTo,RetailLimit,NonInstLimit,

@@ -27,53 +27,53 @@ namespace nexus_eipo
                 // "nse_ipo". Only these literals reach the SQL text.
                 if (exchSeg != "bse_ipo") { exchSeg = "nse_ipo"; }
 
-                string temp_IssueOpen = "";
-                string temp_IssueClose = "";
-                string temp_FinalModifDate = "";
-                string temp_SysDate = "";
-                string temp_CalcDate = "";
+                string sIssueOpenSel = "";
+                string sIssueCloseSel = "";
+                string sFinalModifDateSel = "";
+                string sCurrDt = "";
+                string sPrevDt = "";
 
                 // Only MSSQL and MYSQL build a query. Any other type leaves sQry empty, and the
                 // select fails into the FAILURE reply.
                 switch (MDBOps.oDBType)
                 {
                     case MDBType.MSSQL:
-                        temp_IssueOpen = "convert(varchar,IssueOpen,103) IssueOpen";
-                        temp_IssueClose = "convert(varchar,IssueClose,103) IssueClose";
-                        temp_FinalModifDate = "convert(varchar,FinalModifDate,103) FinalModifDate";
+                        sIssueOpenSel = "convert(varchar,IssueOpen,103) IssueOpen";
+                        sIssueCloseSel = "convert(varchar,IssueClose,103) IssueClose";
+                        sFinalModifDateSel = "convert(varchar,FinalModifDate,103) FinalModifDate";
                         // The round trip through style 103 strips the time, giving today at
                         // midnight. Comparing against getdate() directly would leave out an issue
                         // whose IssueOpen time is later today.
-                        temp_SysDate = @"convert(datetime,convert(varchar,getdate(),103),103)";
+                        sCurrDt = @"convert(datetime,convert(varchar,getdate(),103),103)";
                         // Yesterday at midnight. IssueClose > this keeps issues closing today at
                         // any time, while issues that closed yesterday at midnight or earlier drop
                         // out.
-                        temp_CalcDate = @"convert(datetime,convert(varchar,dateadd(d,-1,getdate()),103),103)";
+                        sPrevDt = @"convert(datetime,convert(varchar,dateadd(d,-1,getdate()),103),103)";
                         sQry = @"select IssueId,IssueType,InstrumentType,FaceValue,LowBand,HighBand,"
-                                   + temp_IssueOpen + "," + temp_IssueClose + "," + temp_FinalModifDate
+                                   + sIssueOpenSel + "," + sIssueCloseSel + "," + sFinalModifDateSel
                                    + @",BidLot,IssueSize,MinBidAmt,MultQty,
                                         IsENAMCert,RHProspectusURL,Notes,Symbol,SymbolName,[Group],AppNoStart,AppNoEnd,
                                         CloseTime,ChequeOrDD,ChequeBranch,ChequePayableTo,RetailLimit,NonInstLimit,
                                         IPOPartialPrice,IPODiscountPerc,TickSize,DiscVP,CutoffAllowed,ISIN
-                                        from IPOOFSIssues (nolock) where ExchSeg='" + exchSeg + @"' and IssueOpen<=" + temp_SysDate + @" and IssueClose>" + temp_CalcDate + @" ";
+                                        from IPOOFSIssues (nolock) where ExchSeg='" + exchSeg + @"' and IssueOpen<=" + sCurrDt + @" and IssueClose>" + sPrevDt + @" ";
                         break;
 
                     case MDBType.MySQL:
-                        temp_IssueOpen = "date_format(IssueOpen,'%d/%m/%Y') IssueOpen";
-                        temp_IssueClose = "date_format(IssueClose,'%d/%m/%Y') IssueClose";
-                        temp_FinalModifDate = "date_format(FinalModifDate,'%d/%m/%Y') FinalModifDate";
+                        sIssueOpenSel = "date_format(IssueOpen,'%d/%m/%Y') IssueOpen";
+                        sIssueCloseSel = "date_format(IssueClose,'%d/%m/%Y') IssueClose";
+                        sFinalModifDateSel = "date_format(FinalModifDate,'%d/%m/%Y') FinalModifDate";
                         // Formatting and reparsing with the same '%d/%m/%Y' pattern drops the time
                         // part the way the SQL Server branch does, so both databases select the
                         // same day window.
-                        temp_SysDate = @"str_to_date(date_format(now(),'%d/%m/%Y'),'%d/%m/%Y')";
-                        temp_CalcDate = @"str_to_date(date_format(date_add(now(),interval -1 day),'%d/%m/%Y'),'%d/%m/%Y')";
+                        sCurrDt = @"str_to_date(date_format(now(),'%d/%m/%Y'),'%d/%m/%Y')";
+                        sPrevDt = @"str_to_date(date_format(date_add(now(),interval -1 day),'%d/%m/%Y'),'%d/%m/%Y')";
                         sQry = @"select IssueId,IssueType,InstrumentType,FaceValue,LowBand,HighBand,"
-                               + temp_IssueOpen + "," + temp_IssueClose + "," + temp_FinalModifDate
+                               + sIssueOpenSel + "," + sIssueCloseSel + "," + sFinalModifDateSel
                                + @",BidLot,IssueSize,MinBidAmt,MultQty,
                                     IsENAMCert,RHProspectusURL,Notes,Symbol,SymbolName,`Group`,AppNoStart,AppNoEnd,
                                     CloseTime,ChequeOrDD,ChequeBranch,ChequePayableTo,RetailLimit,NonInstLimit,
                                     IPOPartialPrice,IPODiscountPerc,TickSize,DiscVP,CutoffAllowed,ISIN
-                                    from IPOOFSIssues where ExchSeg='" + exchSeg + @"' and IssueOpen<=" + temp_SysDate + @" and IssueClose>" + temp_CalcDate + @" ";
+                                    from IPOOFSIssues where ExchSeg='" + exchSeg + @"' and IssueOpen<=" + sCurrDt + @" and IssueClose>" + sPrevDt + @" ";
                         break;
                 }
 

@@ -16,11 +16,11 @@ namespace nexus_eipo
         public void Notify(WrpMsg oReadMsg, string sAdminSocket,
             string sSrvc, WrpResponseMessage oResponseMessage)
         {
-            string sMthdName_Rep = "[" + this.GetType().Name + ".Notify]: ";
+            string sLogPrefix = "[" + this.GetType().Name + ".Notify]: ";
 
             try
             {
-                CGeneral.LogReqReceived(oReadMsg, sMthdName_Rep);
+                CGeneral.LogReqReceived(oReadMsg, sLogPrefix);
 
                 string sExchSeg = (oReadMsg.MsgGetDataString((int)EIPO_FIX.SenderLocationID, 0) ?? "").Trim();
                 if (sExchSeg == "") { throw new Exception("Expected [" + (int)EIPO_FIX.SenderLocationID + " 1 sExchSeg] "); }
@@ -114,32 +114,32 @@ namespace nexus_eipo
                 for (int i = 0; i < iNoRecs; i++)
                 {
                     DataRow dr = dst.Tables[0].Rows[i];
-                    WrpMsg oLoginRespMsg = new WrpMsg();
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.TradeDate, dr["DtTime"].ToString().Trim());
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.SenderLocationID, dr["ExchSeg"].ToString().Trim());
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.SecondaryIssueID, dr["IssueId"].ToString().Trim());
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.ClientID, dr["AccountId"].ToString().Trim());
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.PartyIDExecutingTraderID, dr["Broker"].ToString().Trim());
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.IPOMasterApplicationNumber, dr["AppNo"].ToString().Trim());
+                    WrpMsg oRespMsg = new WrpMsg();
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.TradeDate, dr["DtTime"].ToString().Trim());
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.SenderLocationID, dr["ExchSeg"].ToString().Trim());
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.SecondaryIssueID, dr["IssueId"].ToString().Trim());
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.ClientID, dr["AccountId"].ToString().Trim());
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.PartyIDExecutingTraderID, dr["Broker"].ToString().Trim());
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.IPOMasterApplicationNumber, dr["AppNo"].ToString().Trim());
                     // The allotted quantity and price are sent on these tags, and the update
                     // handler reads them from the same tags.
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.IPOSlaveApplicationNumber, dr["AllotQty"].ToString().Trim());
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.MinimumPublicOfferingPrice, dr["AllotPrice"].ToString().Trim());
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.ClientName, dr["ClientName"].ToString().Trim());
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.IPOSlaveApplicationNumber, dr["AllotQty"].ToString().Trim());
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.MinimumPublicOfferingPrice, dr["AllotPrice"].ToString().Trim());
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.ClientName, dr["ClientName"].ToString().Trim());
 
                     // Each row goes out as its own message with two Status values: first SUCCESS,
                     // then a counter such as "Record 2 of 5."
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "SUCCESS");
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "Record " + (i + 1) + " of " + iNoRecs + ".");
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "SUCCESS");
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "Record " + (i + 1) + " of " + iNoRecs + ".");
 
-                    CGeneral.SendAndLogResponse(oLoginRespMsg, oResponseMessage, sMthdName_Rep);
+                    CGeneral.SendAndLogResponse(oRespMsg, oResponseMessage, sLogPrefix);
                 }
             }
             catch (Exception ex)
             {
-                WrpMsg oLoginRespMsg = new WrpMsg();
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "FAILURE: " + ex.Message);
-                CGeneral.SendAndLogResponse(oLoginRespMsg, oResponseMessage, sMthdName_Rep);
+                WrpMsg oRespMsg = new WrpMsg();
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "FAILURE: " + ex.Message);
+                CGeneral.SendAndLogResponse(oRespMsg, oResponseMessage, sLogPrefix);
             }
             finally
             {

@@ -15,11 +15,11 @@ namespace nexus_eipo
         public void Notify(WrpMsg oReadMsg, string sAdminSocket,
             string sSrvc, WrpResponseMessage oResponseMessage)
         {
-            string sMthdName_Rep = "[" + this.GetType().Name + ".Notify]: ";
+            string sLogPrefix = "[" + this.GetType().Name + ".Notify]: ";
 
             try
             {
-                CGeneral.LogReqReceived(oReadMsg, sMthdName_Rep);
+                CGeneral.LogReqReceived(oReadMsg, sLogPrefix);
 
                 string sFromDate = (oReadMsg.MsgGetDataString((int)EIPO_FIX.TradeDate, 0) ?? "").Trim();
                 // Both dates are required here, unlike the allotment report where each is
@@ -78,14 +78,14 @@ namespace nexus_eipo
                     oRespWrpMsg.MsgAddDataString((int)EIPO_FIX.ASBA7_QualifiedInstitutionalFlag, dr["Bid3Status"].ToString().Trim());
                     oRespWrpMsg.MsgAddDataString((int)EIPO_FIX.Status, "SUCCESS");
                     oRespWrpMsg.MsgAddDataString((int)EIPO_FIX.Status, "Record " + (i + 1) + " of " + iNoRecs + ".");
-                    CGeneral.SendAndLogResponse(oRespWrpMsg, oResponseMessage, sMthdName_Rep);
+                    CGeneral.SendAndLogResponse(oRespWrpMsg, oResponseMessage, sLogPrefix);
                 }
             }
             catch (Exception ex)
             {
                 WrpMsg oRespWrpMsg = new WrpMsg();
                 oRespWrpMsg.MsgAddDataString((int)EIPO_FIX.Status, "FAILURE: " + ex.Message);
-                CGeneral.SendAndLogResponse(oRespWrpMsg, oResponseMessage, sMthdName_Rep);
+                CGeneral.SendAndLogResponse(oRespWrpMsg, oResponseMessage, sLogPrefix);
             }
             finally
             {

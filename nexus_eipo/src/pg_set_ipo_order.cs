@@ -36,9 +36,9 @@ namespace nexus_eipo
                 
                 string sBroker = CGeneral.GetCol(sDealerAddMrvRec, "~", 1);
                 string sSubBroker = CGeneral.GetCol(sDealerAddMrvRec, "~", 2);
-                string sUserPrivilges = CGeneral.GetCol(sDealerAddMrvRec, "~", 4);
+                string sUserPrivileges = CGeneral.GetCol(sDealerAddMrvRec, "~", 4);
 
-                if (sUserPrivilges.ToLower() == "view")
+                if (sUserPrivileges.ToLower() == "view")
 	            {
                     throw new Exception("Order not allowed because UserPrivileges is view in DealerAddMrv.");
                 }

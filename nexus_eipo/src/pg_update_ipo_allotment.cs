@@ -17,12 +17,12 @@ namespace nexus_eipo
         public void Notify(WrpMsg oReadMsg, string sAdminSocket,
             string sSrvc, WrpResponseMessage oResponseMessage)
         {
-            string sMthdName_Rep = "[" + this.GetType().Name + ".Notify]: ";
+            string sLogPrefix = "[" + this.GetType().Name + ".Notify]: ";
             bool bPostOKFlag = false;
 
             try
             {
-                CGeneral.LogReqReceived(oReadMsg, sMthdName_Rep);
+                CGeneral.LogReqReceived(oReadMsg, sLogPrefix);
 
                 //--- Validate inputs
                 string sExchSeg = (oReadMsg.MsgGetDataString((int)EIPO_FIX.SenderLocationID, 0) ?? "").Trim();
@@ -106,28 +106,28 @@ namespace nexus_eipo
                 // duplicate allotment rows.
                 MDBOps.ExecNonSelect(CommandType.Text, sQry);
 
-                WrpMsg oLoginRespMsg = new WrpMsg();
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.SenderLocationID, sExchSeg);
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.SecondaryIssueID, sIssueId);
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.IPOMasterApplicationNumber, lAppNo.ToString());
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.IPOSlaveApplicationNumber, dAllotQty.ToString());
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.MinimumPublicOfferingPrice, dAllotPrice.ToString());
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.HumanReadableText, "update_ipo_allotment req received.");
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "SUCCESS");
-                CGeneral.SendAndLogResponse(oLoginRespMsg, oResponseMessage, sMthdName_Rep);
+                WrpMsg oRespMsg = new WrpMsg();
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.SenderLocationID, sExchSeg);
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.SecondaryIssueID, sIssueId);
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.IPOMasterApplicationNumber, lAppNo.ToString());
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.IPOSlaveApplicationNumber, dAllotQty.ToString());
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.MinimumPublicOfferingPrice, dAllotPrice.ToString());
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.HumanReadableText, "update_ipo_allotment req received.");
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "SUCCESS");
+                CGeneral.SendAndLogResponse(oRespMsg, oResponseMessage, sLogPrefix);
                 bPostOKFlag = true;
             }
             catch (Exception ex)
             {
                 if (bPostOKFlag)
                 {
-                    CGeneral.LogToFile(sMthdName_Rep + "[PostOKResp Exception]: " + ex.Message);
+                    CGeneral.LogToFile(sLogPrefix + "[PostOKResp Exception]: " + ex.Message);
                 }
                 else
                 {
-                    WrpMsg oLoginRespMsg = new WrpMsg();
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "FAILURE: " + ex.Message);
-                    CGeneral.SendAndLogResponse(oLoginRespMsg, oResponseMessage, sMthdName_Rep);
+                    WrpMsg oRespMsg = new WrpMsg();
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "FAILURE: " + ex.Message);
+                    CGeneral.SendAndLogResponse(oRespMsg, oResponseMessage, sLogPrefix);
                 }
             }
             finally

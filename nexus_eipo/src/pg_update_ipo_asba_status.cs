@@ -14,12 +14,12 @@ namespace nexus_eipo
         public void Notify(WrpMsg oReadMsg, string sAdminSocket,
             string sSrvc, WrpResponseMessage oResponseMessage)
         {
-            string sMthdName_Rep = "[" + this.GetType().Name + ".Notify]: ";
+            string sLogPrefix = "[" + this.GetType().Name + ".Notify]: ";
             bool bPostOKFlag = false;
 
             try
             {
-                CGeneral.LogReqReceived(oReadMsg, sMthdName_Rep);
+                CGeneral.LogReqReceived(oReadMsg, sLogPrefix);
 
                 string sExchSeg = (oReadMsg.MsgGetDataString((int) EIPO_FIX.SenderLocationID, 0) ?? "").Trim();
                 if (sExchSeg == "") { throw new Exception("Expected [" + (int) EIPO_FIX.SenderLocationID + " 1 sExchSeg]."); }
@@ -76,46 +76,46 @@ namespace nexus_eipo
                 CIPO.UpdateIPOASBAStatus(sExchSeg, sIssueId, lAppNo, sASBAStatus, sASBAStatusReason, dASBAAmt);
 
                 //--- Return Success response
-                WrpMsg oLoginRespMsg = new WrpMsg();
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.SenderLocationID, sExchSeg);
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.SecondaryIssueID, sIssueId);
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.IPOMasterApplicationNumber, lAppNo.ToString());
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.ASBAStatusCode, sASBAStatus);
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.ASBA_ReservedAmt, dASBAAmt.ToString());
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.ASBA_StatusReason, sASBAStatusReason);
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.HumanReadableText, "update_ipo_asba_status req received.");
-                oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "SUCCESS");
-                CGeneral.SendAndLogResponse(oLoginRespMsg, oResponseMessage, sMthdName_Rep);
+                WrpMsg oRespMsg = new WrpMsg();
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.SenderLocationID, sExchSeg);
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.SecondaryIssueID, sIssueId);
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.IPOMasterApplicationNumber, lAppNo.ToString());
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.ASBAStatusCode, sASBAStatus);
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.ASBA_ReservedAmt, dASBAAmt.ToString());
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.ASBA_StatusReason, sASBAStatusReason);
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.HumanReadableText, "update_ipo_asba_status req received.");
+                oRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "SUCCESS");
+                CGeneral.SendAndLogResponse(oRespMsg, oResponseMessage, sLogPrefix);
                 // The flag is set before the broadcast, so a broadcast error is only logged and
                 // does not undo the SUCCESS already sent.
                 bPostOKFlag = true;
 
                 //--- Send bcast ---
-                WrpMsg obReqMsg = new WrpMsg();
+                WrpMsg oBcastMsg = new WrpMsg();
                 // The first field names the broadcast type; receivers of this broadcast get the
                 // segment, issue, application, status, amount, reason, account id and client name.
-                obReqMsg.MsgAddDataString(54211, "ipo_asba_status");
-                obReqMsg.MsgAddDataString((int)EIPO_FIX.SenderLocationID, sExchSeg);
-                obReqMsg.MsgAddDataString((int)EIPO_FIX.SecondaryIssueID, sIssueId);
-                obReqMsg.MsgAddDataString((int)EIPO_FIX.IPOMasterApplicationNumber, lAppNo.ToString());
-                obReqMsg.MsgAddDataString((int)EIPO_FIX.ASBAStatusCode, sASBAStatus);
-                obReqMsg.MsgAddDataString((int)EIPO_FIX.ASBA_ReservedAmt, dASBAAmt.ToString());
-                obReqMsg.MsgAddDataString((int)EIPO_FIX.ASBA_StatusReason, sASBAStatusReason);
-                obReqMsg.MsgAddDataString((int)EIPO_FIX.ClientID, sAccId);
-                obReqMsg.MsgAddDataString((int)EIPO_FIX.ClientName, sClientName);
-                CGeneral.SendAndLogBcast(obReqMsg, EngREQ.oEngine, EngREQ.sDevice, sMthdName_Rep);
+                oBcastMsg.MsgAddDataString(54211, "ipo_asba_status");
+                oBcastMsg.MsgAddDataString((int)EIPO_FIX.SenderLocationID, sExchSeg);
+                oBcastMsg.MsgAddDataString((int)EIPO_FIX.SecondaryIssueID, sIssueId);
+                oBcastMsg.MsgAddDataString((int)EIPO_FIX.IPOMasterApplicationNumber, lAppNo.ToString());
+                oBcastMsg.MsgAddDataString((int)EIPO_FIX.ASBAStatusCode, sASBAStatus);
+                oBcastMsg.MsgAddDataString((int)EIPO_FIX.ASBA_ReservedAmt, dASBAAmt.ToString());
+                oBcastMsg.MsgAddDataString((int)EIPO_FIX.ASBA_StatusReason, sASBAStatusReason);
+                oBcastMsg.MsgAddDataString((int)EIPO_FIX.ClientID, sAccId);
+                oBcastMsg.MsgAddDataString((int)EIPO_FIX.ClientName, sClientName);
+                CGeneral.SendAndLogBcast(oBcastMsg, EngREQ.oEngine, EngREQ.sDevice, sLogPrefix);
             }
             catch (Exception ex)
             {
                 if (bPostOKFlag)
                 {
-                    CGeneral.LogToFile(sMthdName_Rep + "[PostOKResp Exception]: " + ex.Message);
+                    CGeneral.LogToFile(sLogPrefix + "[PostOKResp Exception]: " + ex.Message);
                 }
                 else
                 {
-                    WrpMsg oLoginRespMsg = new WrpMsg();
-                    oLoginRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "FAILURE: " + ex.Message);
-                    CGeneral.SendAndLogResponse(oLoginRespMsg, oResponseMessage, sMthdName_Rep);
+                    WrpMsg oRespMsg = new WrpMsg();
+                    oRespMsg.MsgAddDataString((int)EIPO_FIX.Status, "FAILURE: " + ex.Message);
+                    CGeneral.SendAndLogResponse(oRespMsg, oResponseMessage, sLogPrefix);
                 }
             }
         }
