@@ -78,15 +78,15 @@ namespace nexus_eipo
 
                 dst = MDBOps.ExecSelect(CommandType.Text, sQry);
 
-                Int32 tot_rec = dst.Tables[0].Rows.Count;
+                Int32 iCount = dst.Tables[0].Rows.Count;
                 // An empty result becomes the same FAILURE reply as a database error, with the
                 // text "No data found.".
-                if (tot_rec <= 0)
+                if (iCount <= 0)
                 {
                     throw new Exception("No data found.");
                 }
 
-                for (Int32 x = 0; x < tot_rec; x++)
+                for (Int32 x = 0; x < iCount; x++)
                 {
                     DataRow dr = dst.Tables[0].Rows[x];
                     WrpMsg oRewriteMsg = new WrpMsg();
@@ -128,7 +128,7 @@ namespace nexus_eipo
                     oRewriteMsg.MsgAddDataString(49166, "SUCCESS");
                     // Reads e.g. "Record 2 of 3." so the client can tell when the last per-row
                     // reply has arrived.
-                    oRewriteMsg.MsgAddDataString(49166, ("Record " + (x + 1).ToString() + " of " + tot_rec.ToString() + "."));
+                    oRewriteMsg.MsgAddDataString(49166, ("Record " + (x + 1).ToString() + " of " + iCount.ToString() + "."));
 
                     CGeneral.SendAndLogResponse(oRewriteMsg, oResponseMessage, sLogTag);
                 }

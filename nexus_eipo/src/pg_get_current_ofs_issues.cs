@@ -79,15 +79,15 @@ namespace nexus_eipo
 
                 dst = MDBOps.ExecSelect(CommandType.Text, sQry);
 
-                Int32 tot_rec = dst.Tables[0].Rows.Count;
+                Int32 iCount = dst.Tables[0].Rows.Count;
                 // No open issues is reported as a FAILURE reply with "No data found.", not as an
                 // empty success.
-                if (tot_rec <= 0)
+                if (iCount <= 0)
                 {
                     throw new Exception("No data found.");
                 }
 
-                for (Int32 x = 0; x < tot_rec; x++)
+                for (Int32 x = 0; x < iCount; x++)
                 {
                     DataRow dr = dst.Tables[0].Rows[x];
                     WrpMsg oRewriteMsg = new WrpMsg();
@@ -127,7 +127,7 @@ namespace nexus_eipo
                     oRewriteMsg.MsgAddDataString(61002, dr["ISIN"].ToString().Trim());
                     oRewriteMsg.MsgAddDataString(49166, "SUCCESS"); 
                     // "Record x of n." lets the client know how many per-row replies to expect.
-                    oRewriteMsg.MsgAddDataString(49166, ("Record " + (x + 1).ToString() + " of " + tot_rec.ToString() + "."));
+                    oRewriteMsg.MsgAddDataString(49166, ("Record " + (x + 1).ToString() + " of " + iCount.ToString() + "."));
 
                     CGeneral.SendAndLogResponse(oRewriteMsg, oResponseMessage, sLogTag);
                 }
